@@ -1,0 +1,19 @@
+namespace Lordetro.Em2s.Application.Reporting.User;
+
+/// <summary>
+/// Stored record of one report generation run, with its timings, size, row count and status.
+/// </summary>
+public class ReportLog
+{
+    public Guid ReportId { get; set; }
+    public string Format { get; set; } = null!;
+    public DateTime TimeStart { get; set; }
+    public DateTime TimeEnd { get; set; }
+    public long TimeDataRetrieval { get; set; }
+    public long TimeProcessing { get; set; }
+    public long TimeRendering { get; set; }
+    public ReportRenderingStatus Status { get; set; }
+    public int ByteCount { get; set; }
+    public int RowCount { get; set; }
+    public ReportLogParameters? Parameters { get; set; }
+}

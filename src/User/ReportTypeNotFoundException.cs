@@ -1,0 +1,5 @@
+namespace Lordetro.Em2s.Application.Reporting.User;
+public class ReportTypeNotFoundException
+        : ReportException
+{
+}
