@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using FendaVia.Em2s;
+using RallavikSystems.Em2s;
 
 namespace Lordetro.Em2s.Application.Reporting;
 

@@ -8,6 +8,8 @@ internal static class ReportConstants
 
     public const string DynamicReportsFeatureFlag = "DynamicReports";
 
+    public const string DefaultReportTemplateFileName = "default.xlsx";
+
     /// <summary>
     /// Reports use the workspace hierarchy unless one is given.
     /// </summary>

@@ -3,9 +3,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using FendaVia.Em2s;
-using FendaVia.Em2s.Authorization;
-using FendaVia.Em2s.Resource;
+using RallavikSystems.Em2s;
+using RallavikSystems.Em2s.Authorization;
+using RallavikSystems.Em2s.Resource;
 using Lordetro.Em2s.Security.Authorization.Core.Values;
 
 namespace Lordetro.Em2s.Application.Reporting;

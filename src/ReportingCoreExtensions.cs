@@ -3,9 +3,11 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 using RallavikSystems.Em2s.Hierarchies;
 using RallavikSystems.Em2s.Runtime;
 using Lordetro.Em2s.Application.Authorization;
+using Lordetro.Em2s.Application.BuildingBlocks.Entities;
 using Lordetro.Em2s.Application.DataSources;
 using Lordetro.Em2s.Application.Hierarchy;
 using Lordetro.Em2s.Application.Reporting.Dynamic;
+using Lordetro.Em2s.Application.Reporting.Storage;
 using Lordetro.Em2s.Application.Reporting.User;
 
 namespace Lordetro.Em2s.Application.Reporting;
@@ -31,6 +33,18 @@ public static class ReportingCoreExtensions
         _ = context.Services.AddTransient<ReportDataSourceManager>();
         _ = context.Services.AddTransient<IReportSubscriptionService, ReportSubscriptionService>();
         _ = context.Services.AddTransient<IReportPublisher, ReportPublisher>();
+        _ = context.Services.AddTransient<IReportTemplateService, ReportTemplateService>();
+
+        // Storage: in memory, unless the host registered its own
+        context.Services.TryAddSingleton<InMemoryReportingStore>();
+        context.Services.TryAddSingleton<IReportRepository, InMemoryReportRepository>();
+        context.Services.TryAddSingleton<IReportAttachmentRepository, InMemoryReportAttachmentRepository>();
+        context.Services.TryAddSingleton<IReportTemplateRepository, InMemoryReportTemplateRepository>();
+        context.Services.TryAddSingleton<IReportTemplateLibraryRepository, InMemoryReportTemplateLibraryRepository>();
+        context.Services.TryAddSingleton<IReportTemplateLibraryCategoryRepository, InMemoryReportTemplateLibraryCategoryRepository>();
+        context.Services.TryAddSingleton<IReportSubscriptionRepository, InMemoryReportSubscriptionRepository>();
+        context.Services.TryAddSingleton<IReportLogRepository, InMemoryReportLogRepository>();
+        context.Services.TryAddSingleton<IDynamicReportRepository, InMemoryDynamicReportRepository>();
 
         // Publishing channels handlers
         _ = context.Services.AddTransient<IReportPublishingChannelHandler, EmailReportPublishingChannelHandler>();
@@ -68,6 +82,7 @@ public static class ReportingCoreExtensions
 
         // Report Type
         _ = context.Services.AddTransient<IReportTypeService, ReportTypeService>();
+        _ = context.Services.AddSingleton<IReportType, StandardReportType>();
         
         // Report Data Filter
         _ = context.Services.AddTransient<IReportDataFilterService, ReportDataFilterService>();
@@ -85,6 +100,15 @@ public static class ReportingCoreExtensions
         _ = context.Services.AddScoped<DynamicReportDataSourceFactoryProvider>();
         _ = context.Services.AddTransient<DynamicReportDataSourceProvider>();
         _ = context.Services.AddTransient<IDynamicReportEntityFactory, DynamicReportEntityFactory>();
+        _ = context.Services.AddTransient<ReportContextDataSourceFactory>();
+        _ = context.Services.AddTransient<SelectedEntityDataSourceFactory>();
+        _ = context.Services.AddTransient<QueryDataSourceFactory>();
+        _ = context.Services.Configure<DynamicReportDataSourceFactoryOptions>(options =>
+        {
+            options.Registrations["context"] = (typeof(Entity), typeof(ReportContextDataSourceFactory));
+            options.Registrations["entity"] = (typeof(Entity), typeof(SelectedEntityDataSourceFactory));
+            options.Registrations["query"] = (typeof(Entity), typeof(QueryDataSourceFactory));
+        });
 
         // Configure options
         context.ConfigureReportOptions();

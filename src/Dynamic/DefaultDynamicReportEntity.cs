@@ -1,6 +1,6 @@
 namespace Lordetro.Em2s.Application.Reporting.Dynamic;
 
-using FendaVia.Em2s.Hierarchies;
+using RallavikSystems.Em2s.Hierarchies;
 using Lordetro.Em2s.Application.Entities.Templating;
 
 public class DefaultDynamicReportEntity : DefaultDynamicReportObject, IDynamicReportEntity

@@ -3,7 +3,7 @@ namespace Lordetro.Em2s.Application.Reporting.Dynamic;
 using System;
 using Lordetro.Em2s.Application.Entities.Templating;
 
-using Value = FendaVia.Em2s.LocalizableString;
+using Value = RallavikSystems.Em2s.LocalizableString;
 
 public class DefaultDynamicReportObject : IDynamicReportObject, IFormattable
 {

@@ -1,7 +1,7 @@
 namespace Lordetro.Em2s.Application.Reporting.Dynamic;
 
 using System;
-using FendaVia.Em2s;
+using RallavikSystems.Em2s;
 using Lordetro.Em2s.Application.Entities.Templating;
 
 /// <summary>

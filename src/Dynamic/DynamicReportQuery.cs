@@ -1,6 +1,6 @@
 namespace Lordetro.Em2s.Application.Reporting.Dynamic;
 
-using FendaVia.Em2s.Hierarchies;
+using RallavikSystems.Em2s.Hierarchies;
 
 /// <summary>
 /// Query parameters for retrieval of <see cref="DynamicReport"/>.

@@ -3,7 +3,6 @@ using System.Collections;
 using RallavikSystems.Em2s.Hierarchies;
 
 using Lordetro.Em2s.Application.Entities.Templating;
-using Lordetro.Em2s.Application.Reporting.Models;
 using Lordetro.Em2s.Application.TimeSeries;
 using Lordetro.Em2s.Application.Web.API.Abstractions.TimeSeries;
 
@@ -363,14 +362,14 @@ public class QueryDataSourceFactory : IDynamicReportDataSourceFactory
                 Value = !sample.IsMissing ? sample.Value : null,
                 Quality = new DynamicReportDataSampleStateMetadata(
                     Value: sample.Quality.ToString(),
-                    LocalizedName: ReportingUIResources.ResourceManager.GetString(
+                    Label: ReportingUIResources.ResourceManager.GetString(
                         $"DataSampleQuality_{sample.Quality}")),
                 Status = new DynamicReportDataSampleStateMetadata(
                     Value: sample.Status.ToString(),
-                    LocalizedName: sample.Status.Name),
+                    Label: sample.Status.Name),
                 Validity = new DynamicReportDataSampleStateMetadata(
                     Value: validityStatus.ToString(),
-                    LocalizedName: ReportingUIResources.ResourceManager.GetString(
+                    Label: ReportingUIResources.ResourceManager.GetString(
                         $"DataSampleValidityStatus_{validityStatus}"))
             };
         }

@@ -1,4 +1,3 @@
-using Lordetro.Em2s.Application.Reporting.Models;
 
 namespace Lordetro.Em2s.Application.Reporting.Dynamic;
 

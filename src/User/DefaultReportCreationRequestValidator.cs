@@ -1,5 +1,5 @@
 using System.Globalization;
-using FendaVia.Em2s;
+using RallavikSystems.Em2s;
 using Lordetro.Em2s.Application.Reporting;
 using Lordetro.Em2s.Application.Reporting.User;
 

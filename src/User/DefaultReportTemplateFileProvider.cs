@@ -35,3 +35,16 @@ internal class DefaultReportTemplateFileProvider
                                                               TemplateId = Guid.Empty
                                                           };
 }
+
+internal interface IAsposeSaveFormatProvider
+{
+    /// <summary>
+    /// Maps a path to an Aspose.Cells SaveFormat; returns false when there is no match.
+    /// </summary>
+    bool TryGetSaveFormat(string subPath, out Aspose.Cells.SaveFormat saveFormat);
+}
+
+public interface IDefaultReportTemplateFileProvider
+{
+    ReportTemplateFile GetDefaultTemplateFile();
+}

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using MimeKit;
-using FendaVia.Em2s;
-using FendaVia.Em2s.Net.Mail;
+using RallavikSystems.Em2s;
+using RallavikSystems.Em2s.Net.Mail;
 using Lordetro.Em2s.Application.Authorization;
 using Lordetro.Em2s.Application.Notification;
 using Lordetro.Em2s.Application.Notification.Template;

@@ -14,7 +14,7 @@ public interface IReportAttachmentRepository
     /// </summary>
     Task<ReportTemplateReference> SaveAsync(string fileName, byte[] content, CancellationToken cancellationToken);
 
-    Task DeleteAsync(Guid templateId, CancellationToken cancellationToken);
+    Task<bool> DeleteAsync(Guid templateId, CancellationToken cancellationToken);
 
     /// <summary>
     /// Returns the number of entries purged before the retention time.

@@ -28,12 +28,12 @@ public static class ITimeSeriesRangeCellExtensions
             return 0;
         }
 
-        // Both takes two cells, one for Value and one for ConvertedValue; an unknown type takes
+        // Both takes two cells, one for Original and one for Confident; an unknown type takes
         // none, though the optional columns still count.
         int range = timeSeries.DisplayValueType switch
         {
-            ReportTimeSeriesDisplayValueType.Value
-                or ReportTimeSeriesDisplayValueType.ConvertedValue => 1,
+            ReportTimeSeriesDisplayValueType.Original
+                or ReportTimeSeriesDisplayValueType.Confident => 1,
 
             ReportTimeSeriesDisplayValueType.Both => 2,
             _ => 0

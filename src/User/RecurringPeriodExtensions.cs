@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using FendaVia.Em2s;
+using RallavikSystems.Em2s;
 
 namespace Lordetro.Em2s.Application.Reporting.User;
 

@@ -73,8 +73,8 @@ namespace Lordetro.Em2s.Application.Reporting.User
         {
             timeSeries.Add(new ReportTimeSeriesRendererContext()
             {
-                DataSource = null,
-                DisplayValueType = (reportTimeSeries.DisplayValueType == ReportTimeSeriesDisplayValueType.DataValue) ? ReportTimeSeriesDisplayValueType.Confident : reportTimeSeries.DisplayValueType,
+                DataSource = null, Metadata = null!, AggregationIndex = -1, Values = [],
+                DisplayValueType = (reportTimeSeries.DisplayValueType == ReportTimeSeriesDisplayValueType.None) ? ReportTimeSeriesDisplayValueType.Confident : reportTimeSeries.DisplayValueType,
                 IncludeDate = reportTimeSeries.IncludeDate,
                 IncludeDataQuality = reportTimeSeries.IncludeDataQuality,
                 IncludeDataValidity = reportTimeSeries.IncludeDataValidity,

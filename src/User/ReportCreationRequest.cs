@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-using FendaVia.Em2s.DataAnnotations;
+using RallavikSystems.Em2s.DataAnnotations;
 
 namespace Lordetro.Em2s.Application.Reporting.User
 {

@@ -1,4 +1,4 @@
-using FendaVia.Em2s.DataAnnotations;
+using RallavikSystems.Em2s.DataAnnotations;
 
 namespace Lordetro.Em2s.Application.Reporting.User
 {

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 
-using FendaVia.Em2s;
-using FendaVia.Em2s.Hierarchies;
+using RallavikSystems.Em2s;
+using RallavikSystems.Em2s.Hierarchies;
 
 namespace Lordetro.Em2s.Application.Reporting.User;
 

@@ -1,6 +1,6 @@
 using System.Globalization;
 
-using FendaVia.Em2s;
+using RallavikSystems.Em2s;
 
 using static Lordetro.Em2s.Application.Reporting.ReportingResources;
 

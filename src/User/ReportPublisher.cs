@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using FendaVia.Em2s;
+using RallavikSystems.Em2s;
 using Lordetro.Em2s.Application.Notification.Template;
 using Lordetro.Em2s.Application.Reporting;
 

@@ -11,9 +11,9 @@ namespace Lordetro.Em2s.Application.Reporting.User
     /// </summary>
     internal class ReportTimeSeriesAggregationService : IReportTimeSeriesAggregationService
     {
-        private readonly RallavikSystems.Em2s.IServiceProvider serviceProvider;
+        private readonly System.IServiceProvider serviceProvider;
 
-        public ReportTimeSeriesAggregationService(RallavikSystems.Em2s.IServiceProvider serviceProvider)
+        public ReportTimeSeriesAggregationService(System.IServiceProvider serviceProvider)
         {
             this.serviceProvider = serviceProvider;
         }

@@ -1,6 +1,6 @@
 using Aspose.Cells;
 using Microsoft.Extensions.Logging;
-using FendaVia.Em2s;
+using RallavikSystems.Em2s;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -280,9 +280,9 @@ namespace Lordetro.Em2s.Application.Reporting.User
                 data = await dataSourceManager.GetDataAsync(timeSeries.DataSource, dataSourceQuery, cancellationToken);
             }
             reportLogCreationRequest.RowCount += data.Count;
-            // The raw series is left out only when it has aggregations, shows plain data values
+            // The raw series is left out only when it has aggregations, shows no value
             // and has no date column; in that case only the aggregates appear.
-            if (!timeSeries.Aggregations.Any() || timeSeries.IncludeDate || timeSeries.DisplayValueType != ReportTimeSeriesDisplayValueType.DataValue)
+            if (!timeSeries.Aggregations.Any() || timeSeries.IncludeDate || timeSeries.DisplayValueType != ReportTimeSeriesDisplayValueType.None)
             {
                 reportTimeSeriesData.AddTimeSeries(timeSeries.DataSource, timeSeries.Metadata, timeSeries.IsError, timeSeries.IncludeDate, timeSeries.DisplayValueType, timeSeries.IncludeDataComment,
                     timeSeries.IncludeDataValidity, timeSeries.IncludeDataQuality, timeSeries.IncludePreviousData, timeSeries.IncludeNextData, timeSeries.IncludeTimeSeriesInfos, cellDataFormat, data);

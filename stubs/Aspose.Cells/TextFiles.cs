@@ -1,0 +1,84 @@
+// Stand-in for Aspose.Cells (paid spreadsheet library, not available here): the cells' shown text written
+// as csv (own code) or as pdf (through PdfPig, with the standard Courier font).
+using System.Globalization;
+using System.Text;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Writer;
+
+namespace Aspose.Cells;
+
+internal static class TextFiles
+{
+    /// <summary>The first sheet, one line per row up to the last one holding a value, comma separated (RFC 4180).</summary>
+    internal static void SaveCsv(Workbook workbook, Stream stream)
+    {
+        using StreamWriter writer = new(stream, new UTF8Encoding(false), leaveOpen: true) { NewLine = "\r\n" };
+        foreach (Worksheet sheet in workbook.Worksheets.Take(1))
+        {
+            foreach (var row in Rows(sheet, workbook.Settings.CultureInfo))
+            {
+                string[] texts = Enumerable.Repeat(string.Empty, sheet.Cells.MaxDataColumn + 1).ToArray();
+                foreach ((int column, string text) in row)
+                    texts[column] = text.IndexOfAny([',', '"', '\r', '\n']) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
+                writer.WriteLine(string.Join(",", texts));
+            }
+        }
+    }
+
+    /// <summary>Each sheet from a new A4 page: its name, then a line per row, each text at its column's place (widths in characters).</summary>
+    internal static void SavePdf(Workbook workbook, Stream stream)
+    {
+        const double FontSize = 8, LineHeight = 10, Margin = 36, A4Width = 595;
+        using PdfDocumentBuilder builder = new();
+        PdfDocumentBuilder.AddedFont font = builder.AddStandard14Font(Standard14Font.Courier);
+        int perLine = (int)((A4Width - 2 * Margin) / (0.6 * FontSize));
+        PdfPageBuilder page = null!;
+        double y = 0;
+        foreach (Worksheet sheet in workbook.Worksheets)
+        {
+            int[] starts = new int[sheet.Cells.MaxDataColumn + 1];
+            for (int column = 1; column < starts.Length; column++)
+                starts[column] = starts[column - 1] + (int)Math.Round(sheet.Cells.ColumnWidths.GetValueOrDefault(column - 1, 8.43));
+            List<string> lines = [sheet.Name, string.Empty];
+            foreach (var row in Rows(sheet, workbook.Settings.CultureInfo))
+            {
+                StringBuilder line = new();
+                foreach ((int column, string text) in row)
+                    line.Append(' ', Math.Max(line.Length == 0 ? 0 : 1, starts[column] - line.Length)).Append(text);
+                for (int start = 0; start == 0 || start < line.Length; start += perLine)
+                    lines.Add(line.ToString(start, Math.Min(perLine, line.Length - start)));
+            }
+
+            y = 0;
+            foreach (string line in lines)
+            {
+                if (y < Margin)
+                {
+                    page = builder.AddPage(PageSize.A4);
+                    y = page.PageSize.Height - Margin;
+                }
+
+                if (line.Length > 0)
+                    page.AddText(Printable(line), FontSize, new PdfPoint(Margin, y), font);
+                y -= LineHeight;
+            }
+        }
+
+        stream.Write(builder.Build());
+    }
+
+    /// <summary>Rows 0 to the last holding a value, each with its valued cells' (column, shown text).</summary>
+    private static IEnumerable<List<(int Column, string Text)>> Rows(Worksheet sheet, CultureInfo culture)
+    {
+        var rows = sheet.Cells.All.Where(c => c.Value is not null).ToLookup(c => c.Row);
+        for (int row = 0, last = sheet.Cells.MaxDataRow; row <= last; row++)
+            yield return rows[row].Select(c => (c.Column, c.GetText(culture))).ToList();
+    }
+
+    /// <summary>PdfPig's standard fonts write plain ASCII only: accents are dropped, other characters show as '?'.</summary>
+    private static string Printable(string text) =>
+        new(text.Normalize(NormalizationForm.FormD).Where(ch => CharUnicodeInfo.GetUnicodeCategory(ch) != UnicodeCategory.NonSpacingMark)
+            .Select(ch => ch is '\u00A0' or '\u202F' ? ' ' : ch is >= ' ' and <= '~' ? ch : '?').ToArray());
+}
