@@ -33,7 +33,7 @@ internal class DefaultReportCreationRequestValidator
         _ = ValidationHelper.IsNotNull(request.Period, nameof(request.Period));
 
         // Language code
-        _ = CultureInfo.GetCultureInfo(request.LanguageCode);
+        _ = CultureInfo.GetCultureInfo(request.LanguageCode, predefinedOnly: true);
 
         // The report type is optional; it is checked only when one is given.
         if (!string.IsNullOrEmpty(request.ReportTypeId) && !reportTypeService.Exists(request.ReportTypeId))
@@ -62,16 +62,13 @@ internal class DefaultReportCreationRequestValidator
     private static void ValidateReportTimeSeries(ReportCreationRequest request)
     {
         // Only the first series that has a data source must include the date; series with no data
-        // source are skipped and clear this flag.
+        // source are skipped.
         bool isFirstTimeSeries = true;
 
         foreach (ReportTimeSeriesCreationRequest timeSeries in request.TimeSeriesCollection!.TimeSeries)
         {
             if (timeSeries.DataSource is null)
             {
-                // A series without a data source still counts as the first, so the date rule is no
-                // longer applied after it.
-                isFirstTimeSeries = false;
                 continue;
             }
 

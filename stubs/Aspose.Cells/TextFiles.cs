@@ -17,9 +17,10 @@ internal static class TextFiles
         using StreamWriter writer = new(stream, new UTF8Encoding(false), leaveOpen: true) { NewLine = "\r\n" };
         foreach (Worksheet sheet in workbook.Worksheets.Take(1))
         {
+            int columns = sheet.Cells.MaxDataColumn + 1;
             foreach (var row in Rows(sheet, workbook.Settings.CultureInfo))
             {
-                string[] texts = Enumerable.Repeat(string.Empty, sheet.Cells.MaxDataColumn + 1).ToArray();
+                string[] texts = Enumerable.Repeat(string.Empty, columns).ToArray();
                 foreach ((int column, string text) in row)
                     texts[column] = text.IndexOfAny([',', '"', '\r', '\n']) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
                 writer.WriteLine(string.Join(",", texts));

@@ -1,6 +1,7 @@
 // Stand-in for Aspose.Words' reporting engine (a paid library, not available here): fills the
 // <<[expr]>> and <<foreach [x in expr]>>...<</foreach>> tags of a document's paragraph text,
-// evaluating member paths, indexers and method calls on the data sources by reflection.
+// evaluating member paths, indexers and method calls on the data sources by reflection (a member a
+// source lacks is read through its string indexer).
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
@@ -262,8 +263,14 @@ public class ReportingEngine
                 return property.GetValue(target);
             }
 
-            return (owner.GetField(name, flags) ?? throw new InvalidOperationException($"'{owner.Name}' has no member '{name}'."))
-                .GetValue(target);
+            if (owner.GetField(name, flags) is { } field)
+            {
+                return field.GetValue(target);
+            }
+
+            // An object that holds its values by name (a string indexer) gives a member it lacks through that indexer.
+            var indexer = owner.GetProperties(flags).FirstOrDefault(p => p.GetIndexParameters() is [{ ParameterType: var key }] && key == typeof(string));
+            return (indexer ?? throw new InvalidOperationException($"'{owner.Name}' has no member '{name}'.")).GetValue(target, [name]);
         }
 
         private static object? Call(Type? type, object? target, string name, object?[] arguments)

@@ -105,7 +105,7 @@ namespace Lordetro.Em2s.Application.TimeSeries
 {
     public enum DataSamplesType { Measured, Forecast }
 
-    /// <summary>Samples from StartTime to EndTime, both included.</summary>
+    /// <summary>Samples from StartTime to EndTime, both included, and the last one before StartTime (the value in force at the start).</summary>
     public class DataSourceIntervalQuery(DateTime startTime, DateTime endTime)
     {
         public DateTime StartTime { get; } = startTime;
@@ -126,7 +126,7 @@ namespace Lordetro.Em2s.Application.TimeSeries
 
     public record DoubleDataSamplesRange(TimeSeriesInformation TimeSeriesInformation, FormattedDataSample<double>[] Data);
 
-    /// <summary>Reads the samples of a scalar series (measured or forecast) for templates.</summary>
+    /// <summary>Reads the samples of a scalar series (measured or forecast) for templates, in its display unit.</summary>
     public class ScalarDataSource(ScalarTimeSeries timeSeries, string path)
     {
         public Task<DoubleDataSamplesRange> GetDataAsync(DataSourceContext context, DataSourceIntervalQuery query)
@@ -134,8 +134,9 @@ namespace Lordetro.Em2s.Application.TimeSeries
             var unit = timeSeries.Quantity?.DisplayConfiguration?.DisplayUnit ?? timeSeries.Quantity?.Unit;
             var information = new TimeSeriesInformation(timeSeries.Id, timeSeries.Name, timeSeries.Description, path,
                 unit is null ? null : new DisplayUnitInformation(unit.Id, unit.Name, unit.Symbol));
-            var data = timeSeries.GetSamples(query.StartTime, query.EndTime, query.DataSamplesType == DataSamplesType.Forecast)
-                .Select(s => new FormattedDataSample<double>(s))
+            var samples = timeSeries.GetSamples(DateTime.MinValue, query.EndTime, query.DataSamplesType == DataSamplesType.Forecast);
+            var data = samples.Skip(Math.Max(samples.Count(s => s.Time < query.StartTime) - 1, 0))
+                .Select(s => new FormattedDataSample<double>(s) { Value = timeSeries.Quantity?.ConvertToAnotherUnit(unit, s.Value) ?? s.Value })
                 .ToArray();
             return Task.FromResult(new DoubleDataSamplesRange(information, data));
         }
