@@ -217,9 +217,9 @@ namespace Lordetro.Em2s.Application.Reporting.User
         private async Task<IReadOnlyCollection<DataSample<double>>> GetNextData(ReportContentQuery query, TimeSeriesBase<double> ts,
             CancellationToken cancellationToken)
         {
-            // One second after ToDate, looking forward, so it cannot return the last main sample
-            // or one stamped exactly at ToDate, which the main interval excludes.
-            var timeFrom = query.ToDate.AddSeconds(1);
+            // From ToDate, looking forward: the main interval ends just before it, so a sample
+            // stamped exactly at ToDate is the next one.
+            var timeFrom = query.ToDate;
 
             var nextDataQuery = new InstantTimeSeriesQuery(timeFrom)
             {

@@ -88,7 +88,7 @@ internal class ReportFileNameProvider(ITimeService timeService, IReportFileExten
                        };
 
         // Template placeholders are {0} local start, {1} week number and {2} report name.
-        var name = string.Format(template, localStart, weekNumber, reportName) + fileExtension;
+        var name = string.Format(cultureInfo, template, localStart, weekNumber, reportName) + fileExtension;
 
         return name;
     }

@@ -134,12 +134,8 @@ namespace Lordetro.Em2s.Application.Reporting.User
                 }
             }
 
-            // Unlike the column layout, this writes one NaN cell even when no value is shown,
-            // which shifts the rows below it down by one.
             if (timeSeriesData.DisplayValueType == ReportTimeSeriesDisplayValueType.None)
             {
-                AppendComputeValue(double.NaN, ref rowIndex);
-
                 return;
             }
 

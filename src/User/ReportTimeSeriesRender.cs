@@ -37,8 +37,9 @@ internal class ReportTimeSeriesRender
     {
         Style style = cell.GetStyle();
         // Excel number formats write the AM/PM designator as "AM/PM", not the .NET "tt", so the
-        // pattern is rewritten before use as a custom cell format.
-        style.Custom = cultureInfo.DateTimeFormat.ShortDatePattern + " " + cultureInfo.DateTimeFormat.LongTimePattern.Replace("tt", "AM/PM");
+        // pattern is rewritten before use as a custom cell format; the narrow no-break space that
+        // ICU puts before the designator is not a literal Excel reads unquoted, so it becomes a space.
+        style.Custom = (cultureInfo.DateTimeFormat.ShortDatePattern + " " + cultureInfo.DateTimeFormat.LongTimePattern.Replace("tt", "AM/PM")).Replace('\u202F', ' ');
         cell.SetStyle(style);
     }
 

@@ -28,7 +28,10 @@ internal static class TextFiles
         }
     }
 
-    /// <summary>Each sheet from a new A4 page: its name, then a line per row, each text at its column's place (widths in characters).</summary>
+    /// <summary>
+    /// Each sheet from a new A4 page: its name, then a line per row, each text at its column's place (widths in characters);
+    /// a row too wide for the page goes on over more lines, broken between cells (a text too long for a line is cut).
+    /// </summary>
     internal static void SavePdf(Workbook workbook, Stream stream)
     {
         const double FontSize = 8, LineHeight = 10, Margin = 36, A4Width = 595;
@@ -46,10 +49,27 @@ internal static class TextFiles
             foreach (var row in Rows(sheet, workbook.Settings.CultureInfo))
             {
                 StringBuilder line = new();
+                int shift = 0;
                 foreach ((int column, string text) in row)
-                    line.Append(' ', Math.Max(line.Length == 0 ? 0 : 1, starts[column] - line.Length)).Append(text);
+                {
+                    int at = Math.Max(line.Length == 0 ? 0 : line.Length + 1, starts[column] - shift);
+                    if (at > 0 && at + text.Length > perLine)
+                    {
+                        if (line.Length > 0)
+                            AddWrapped(line.ToString());
+                        (line, shift, at) = (new(), starts[column], 0);
+                    }
+
+                    line.Append(' ', at - line.Length).Append(text);
+                }
+
+                AddWrapped(line.ToString());
+            }
+
+            void AddWrapped(string line)
+            {
                 for (int start = 0; start == 0 || start < line.Length; start += perLine)
-                    lines.Add(line.ToString(start, Math.Min(perLine, line.Length - start)));
+                    lines.Add(line.Substring(start, Math.Min(perLine, line.Length - start)));
             }
 
             y = 0;
