@@ -5,10 +5,8 @@ namespace Lordetro.Em2s.Application.Reporting;
 /// </summary>
 internal sealed class StandardReportType : IReportType
 {
-    public const string StandardReportTypeId = "Standard";
-
     /// <inheritdoc />
-    public string Id => StandardReportTypeId;
+    public string Id => "Standard";
 
     /// <inheritdoc />
     public LocalizableString DisplayName { get; } = LocalizableString.FromResource(() => ReportingUIResources.StandardReportTypeDisplayName);

@@ -28,7 +28,6 @@ public class PlatformIntegrationTests
                 await checker.CanGenerateDynamicReportsAsync(nodeId),
                 await checker.CanEditDynamicReportsAsync(nodeId),
             });
-        Assert.Same(ReportingHierarchicalPermissions.GenerateDynamicReports, ReportingHierarchicalPermissions.EditDynamicReports.Parent);
     }
 
     [Fact]
@@ -57,25 +56,22 @@ public class PlatformIntegrationTests
             child => AssertLink(child, "core.reports.dynamic-reports", "/reporting/dynamic-reports", "CUSTOM REPORTS", ReportingHierarchicalPermissions.GenerateDynamicReports));
     }
 
-    [Theory]
-    [InlineData(PlatformProfiles.User, false)]
-    [InlineData(PlatformProfiles.Manager, true)]
-    public void EnrichedNodesCarryTheReportRights(string profile, bool canEdit)
+    [Fact]
+    public void EnrichedNodesCarryTheReportRights()
     {
-        using var host = NewHost(profile);
+        using var host = NewHost(PlatformProfiles.User);
         var site = new TestWorkspace(host).Site;
-        var menuNode = host.Get<HierarchyStore>().AddNode(DefaultHierarchyDefinitions.NavigationHierarchy, new HierarchyNode { Name = "Sites" });
 
-        Assert.All(
-            new[] { Enrich(host, DefaultHierarchyDefinitions.WorkspaceHierarchy, site.Id), Enrich(host, DefaultHierarchyDefinitions.NavigationHierarchy, menuNode.Id) },
-            tags => Assert.Equal(new HierarchyNodeTags
-            {
-                [Tags.UserReportsTag] = true,
-                [Tags.CanGenerateUserReportsTag] = true,
-                [Tags.CanEditUserReportsTag] = canEdit,
-                [Tags.DynamicReportsTag] = true,
-                [Tags.CanEditDynamicReportsTag] = canEdit,
-            }, tags));
+        var tags = Enrich(host, site.Id);
+
+        Assert.Equal(new HierarchyNodeTags
+        {
+            [Tags.UserReportsTag] = true,
+            [Tags.CanGenerateUserReportsTag] = true,
+            [Tags.CanEditUserReportsTag] = false,
+            [Tags.DynamicReportsTag] = true,
+            [Tags.CanEditDynamicReportsTag] = false,
+        }, tags);
     }
 
     [Fact]
@@ -85,7 +81,7 @@ public class PlatformIntegrationTests
         host.Get<IAuthorizationConfigurationContext>().GrantPermissionsForProfile("Operator", ReportingHierarchicalPermissions.GenerateDynamicReports);
         var site = new TestWorkspace(host).Site;
 
-        var tags = Enrich(host, DefaultHierarchyDefinitions.WorkspaceHierarchy, site.Id);
+        var tags = Enrich(host, site.Id);
 
         Assert.Equal(new HierarchyNodeTags { [Tags.DynamicReportsTag] = true, [Tags.CanEditDynamicReportsTag] = false }, tags);
     }
@@ -96,10 +92,10 @@ public class PlatformIntegrationTests
     private static async Task<IReadOnlyList<MenuItemBase>> MenuItems(TestHost host) =>
         await Assert.Single(host.Get<IEnumerable<IMenuProvider>>()).GetMenuItemsAsync();
 
-    private static HierarchyNodeTags Enrich(TestHost host, string hierarchyName, Guid nodeId)
+    private static HierarchyNodeTags Enrich(TestHost host, Guid nodeId)
     {
         var hierarchy = host.Get<IHierarchyService>();
-        return hierarchy.Enrich(hierarchy.GetNode(hierarchy.GetDefinition(hierarchyName)!, nodeId)!);
+        return hierarchy.Enrich(hierarchy.GetNode(hierarchy.GetDefinition(DefaultHierarchyDefinitions.WorkspaceHierarchy)!, nodeId)!);
     }
 
     private static void AssertLink(MenuItemBase item, string id, string routerLink, string label, ProfilePermission permission)

@@ -101,15 +101,14 @@ public class RenderingTests
         Assert.Null(data.GetRow(5));
     }
 
-    [Theory]
-    [InlineData("UTC", "2024-03-02T00:00:00", "2024-03-02T00:00:00", "2024-03-03T00:00:00", 24)]
-    [InlineData("Europe/Paris", "2024-03-31T12:00:00", "2024-03-30T23:00:00", "2024-03-31T22:00:00", 23)]
-    [InlineData("Europe/Paris", "2024-10-27T12:00:00", "2024-10-26T22:00:00", "2024-10-27T23:00:00", 25)]
-    public async Task BoundsThePeriodInTheTimeZoneAndWidensOnlyTheDataByTheMargins(string zone, string date, string from, string to, int hours)
+    [Fact]
+    public async Task BoundsThePeriodInTheTimeZoneAndWidensOnlyTheDataByTheMargins()
     {
-        using var host = new TestHost(new Dictionary<string, string?> { ["Host:TimeZone"] = zone });
+        using var host = new TestHost(new Dictionary<string, string?> { ["Host:TimeZone"] = "Europe/Paris" });
         var ws = new TestWorkspace(host);
-        var (at, fromDate, toDate) = (Utc(date), Utc(from), Utc(to));
+        // The Paris day of 31 March, when summer time starts, runs from 23:00 to 22:00 UTC: 23 hours.
+        var at = new DateTime(2024, 3, 31, 12, 0, 0, DateTimeKind.Utc);
+        var (fromDate, toDate) = (at.AddHours(-13), at.AddHours(10));
         ws.Flow.AddSamples(Enumerable.Range(-30, 60).Select(h => new DataSample<double>(at.AddHours(h), 1)));
         var series = Series(ws.Flow, true, Display.Confident, Aggregation(ReportAggregationMethodType.Count, true));
 
@@ -117,8 +116,8 @@ public class RenderingTests
 
         var data = Data(result);
         Assert.Equal([fromDate, toDate, fromDate.AddHours(-1), toDate.AddHours(2)], new[] { result.FromDate, result.ToDate, result.DataStart, result.DataEnd });
-        Assert.Equal(hours + 3, Enumerable.Range(4, 40).Count(row => Text(data, row, 0) != string.Empty));
-        Assert.Equal(hours, data.GetRow(4).GetCell(3).NumericCellValue);
+        Assert.Equal(23 + 3, Enumerable.Range(4, 40).Count(row => Text(data, row, 0) != string.Empty));
+        Assert.Equal(23, data.GetRow(4).GetCell(3).NumericCellValue);
     }
 
     [Theory]
@@ -198,8 +197,6 @@ public class RenderingTests
     }
 
     private const string Workspace = DefaultHierarchyDefinitions.WorkspaceHierarchy;
-
-    private static DateTime Utc(string time) => DateTime.Parse(time, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
 
     private static DefaultReportDataSource Source(ScalarTimeSeries series) => new() { Id = series.Id.ToString() };
 

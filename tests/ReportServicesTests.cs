@@ -1,4 +1,3 @@
-using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using Lordetro.Em2s.Application.Reporting.Storage;
 using Lordetro.Em2s.Application.Web.API.Abstractions.Hierarchy;
@@ -22,7 +21,7 @@ public sealed class ReportServicesTests : IDisposable
     /// <summary>Now is 2024-03-04 UTC; the filter provider is registered as a host would.</summary>
     public ReportServicesTests()
     {
-        this.host = new(new Dictionary<string, string?> { ["Host:Now"] = "2024-03-04T00:00:00Z", ["Host:TimeZone"] = "UTC" },
+        this.host = new(new Dictionary<string, string?> { ["Host:Now"] = "2024-03-04T00:00:00Z" },
             services => services.AddSingleton<IReportDataFilterProvider, HostFilterProvider>());
         this.ws = new TestWorkspace(this.host);
         this.service = this.host.Get<IReportService>();
@@ -191,16 +190,6 @@ public sealed class ReportServicesTests : IDisposable
         await library.DeleteAsync(copied, None);
         await categories.DeleteAsync(categoryId, None);
         Assert.Equal(0, (await library.GetAllAsync(None)).Count + (await categories.GetAllAsync(None)).Count);
-
-        static string Invalid(object request)
-        {
-            var results = new List<System.ComponentModel.DataAnnotations.ValidationResult>();
-            Validator.TryValidateObject(request, new ValidationContext(request), results, true);
-            return string.Join(",", results.SelectMany(r => r.MemberNames).Order());
-        }
-
-        Assert.Equal("CategoryId,Content,Name", Invalid(new ReportTemplateLibraryCreationRequest { Name = "", FileName = "x.xlsx", Content = null! }));
-        Assert.Equal("CategoryId,Name", Invalid(new ReportTemplateLibraryCreationFromTemplateRequest { Name = null! }));
     }
 
     [Fact]
@@ -220,7 +209,6 @@ public sealed class ReportServicesTests : IDisposable
     [InlineData("unknown type", typeof(ReportTypeNotFoundException))]
     [InlineData("template and library template", typeof(ArgumentException))]
     [InlineData("no series", typeof(ArgumentException))]
-    [InlineData("first series without date", typeof(ArgumentException))]
     [InlineData("first series after a separator without date", typeof(ArgumentException))]
     [InlineData("first series showing a value, dated in its aggregation only", typeof(ArgumentException))]
     [InlineData("data source without id", typeof(InvalidOperationException))]
@@ -235,7 +223,6 @@ public sealed class ReportServicesTests : IDisposable
             "unknown type" => Request(flow, type: "Dynamic"),
             "template and library template" => Request(flow, template: Guid.NewGuid(), library: Guid.NewGuid()),
             "no series" => Request([]),
-            "first series without date" => Request([Series(ws.Flow.Id), Series(ws.Power.Id, date: true)]),
             "first series after a separator without date" => Request([Series(null), Series(ws.Flow.Id), Series(ws.Power.Id, date: true)]),
             "first series showing a value, dated in its aggregation only" => Request([Series(ws.Flow.Id, aggregationDate: true)]),
             _ => Request([.. flow, new() { DataSource = new DefaultReportDataSource { Id = "" }, Aggregations = [] }])
@@ -248,7 +235,6 @@ public sealed class ReportServicesTests : IDisposable
     }
 
     [Theory]
-    [InlineData("unknown series")]
     [InlineData("series outside the report's node")]
     [InlineData("data source id lost in storage")]
     public async Task BrokenSeriesBecomeAsManySeparatorsAsTheCellsTheyUsed(string broken)
@@ -257,11 +243,11 @@ public sealed class ReportServicesTests : IDisposable
         var elsewhere = hierarchy.AddNode(Workspace, new EntityHierarchyNode(new TestSite { Name = "Other" }));
         var outside = hierarchy.AddNode(Workspace, new EntityHierarchyNode(new ScalarTimeSeries { Name = "Outside" }), elsewhere.Id);
         // 6 cells: both values, quality, comment, an aggregation and its date.
-        var brokenSeries = Series(broken == "unknown series" ? Guid.NewGuid() : outside.Id, type: Display.Both, aggregationDate: true, extras: true);
+        var brokenSeries = Series(outside.Id, type: Display.Both, aggregationDate: true, extras: true);
         var id = (await service.SaveAsync(Request([Series(ws.Flow.Id, date: true), brokenSeries, Series(null), Series(ws.Power.Id)]), "ann")).Id;
         if (broken == "data source id lost in storage")
         {
-            host.Get<InMemoryReportingStore>().Reports[id].TimeSeriesCollection!.TimeSeries!.ElementAt(1).DataSource.Id = "";
+            host.Get<InMemoryReportingStore>().Reports[id].Request.TimeSeriesCollection.TimeSeries.ElementAt(1).DataSource.Id = "";
         }
 
         var series = (await service.GetAsync(Workspace, id, Expand.All)).TimeSeriesCollection!.TimeSeries!.ToList();

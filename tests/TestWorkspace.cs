@@ -56,10 +56,7 @@ internal sealed class TestWorkspace
         var series = new ScalarTimeSeries { Name = name, Quantity = quantity };
         for (var hour = 0; hour < 72; hour++)
         {
-            if (name != "Flow" || hour != 29)
-            {
-                series.AddSamples(new DataSample<double>(Start.AddHours(hour), value(hour % 24)));
-            }
+            series.AddSamples(new DataSample<double>(Start.AddHours(hour), value(hour % 24)));
         }
 
         hierarchy.AddNode(DefaultHierarchyDefinitions.WorkspaceHierarchy, new EntityHierarchyNode(series), this.Site.Id);

@@ -25,7 +25,7 @@ internal sealed class InMemoryDynamicReportRepository : IDynamicReportRepository
     public Task<IReadOnlyCollection<DynamicReport>> GetAllAsync(DynamicReportQuery query, CancellationToken cancellationToken = default)
     {
         HashSet<Guid>? nodeIds = null;
-        if (query?.HierarchyNode is { } node)
+        if (query.HierarchyNode is { } node)
         {
             nodeIds = [node.Id];
             var definition = this.hierarchyService.GetDefinition(DefaultHierarchyDefinitions.WorkspaceHierarchy);

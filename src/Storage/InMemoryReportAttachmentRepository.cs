@@ -70,7 +70,7 @@ internal sealed class InMemoryReportAttachmentRepository : IReportAttachmentRepo
                 return Task.FromResult(false);
             }
 
-            if (this.store.LibraryEntries.ContainsKey(templateId) || this.store.Reports.Values.Any(r => r.Template?.TemplateId == templateId))
+            if (this.store.LibraryEntries.ContainsKey(templateId) || this.store.Reports.Values.Any(r => r.Request.Template?.TemplateId == templateId))
             {
                 throw new ReportTemplateStillUsedException($"The template '{templateId}' is still used.");
             }

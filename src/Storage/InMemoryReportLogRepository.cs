@@ -5,10 +5,12 @@ namespace Lordetro.Em2s.Application.Reporting.Storage;
 
 /// <summary>
 /// In-memory report execution log, kept for <see cref="ReportLogOptions.ExecutionLogDaysKept"/> days.
+/// Each entry is kept as the request that added it (as given, not copied); every read builds fresh
+/// log entries from them.
 /// </summary>
 internal sealed class InMemoryReportLogRepository : IReportLogRepository
 {
-    private readonly ConcurrentDictionary<Guid, ReportLog> logs = new();
+    private readonly ConcurrentDictionary<Guid, ReportLogCreationRequest> logs = new();
     private readonly ITimeService timeService;
     private readonly ReportLogOptions options;
 
@@ -26,27 +28,14 @@ internal sealed class InMemoryReportLogRepository : IReportLogRepository
         ICollection<ReportLog> result = this.logs.Values
             .Where(l => l.ReportId == reportId)
             .OrderByDescending(l => l.TimeStart)
-            .Select(Copy)
+            .Select(ToLog)
             .ToList();
         return Task.FromResult(result);
     }
 
     public Task AddLogsAsync(ReportLogCreationRequest request, CancellationToken cancellationToken)
     {
-        _ = this.logs.TryAdd(Guid.NewGuid(), new ReportLog
-        {
-            ReportId = request.ReportId,
-            Format = request.Format,
-            TimeStart = request.TimeStart,
-            TimeEnd = request.TimeEnd,
-            TimeDataRetrieval = request.TimeDataRetrieval,
-            TimeProcessing = request.TimeProcessing,
-            TimeRendering = request.TimeRendering,
-            Status = request.Status,
-            ByteCount = request.ByteCount,
-            RowCount = request.RowCount,
-            Parameters = Copy(request.Parameters)
-        });
+        _ = this.logs.TryAdd(Guid.NewGuid(), request);
         return Task.CompletedTask;
     }
 
@@ -67,22 +56,20 @@ internal sealed class InMemoryReportLogRepository : IReportLogRepository
         return Task.CompletedTask;
     }
 
-    private static ReportLog Copy(ReportLog log) => new()
+    private static ReportLog ToLog(ReportLogCreationRequest request) => new()
     {
-        ReportId = log.ReportId,
-        Format = log.Format,
-        TimeStart = log.TimeStart,
-        TimeEnd = log.TimeEnd,
-        TimeDataRetrieval = log.TimeDataRetrieval,
-        TimeProcessing = log.TimeProcessing,
-        TimeRendering = log.TimeRendering,
-        Status = log.Status,
-        ByteCount = log.ByteCount,
-        RowCount = log.RowCount,
-        Parameters = Copy(log.Parameters)
+        ReportId = request.ReportId,
+        Format = request.Format,
+        TimeStart = request.TimeStart,
+        TimeEnd = request.TimeEnd,
+        TimeDataRetrieval = request.TimeDataRetrieval,
+        TimeProcessing = request.TimeProcessing,
+        TimeRendering = request.TimeRendering,
+        Status = request.Status,
+        ByteCount = request.ByteCount,
+        RowCount = request.RowCount,
+        Parameters = request.Parameters is { } parameters
+            ? new ReportLogParameters { FileExtension = parameters.FileExtension, Date = parameters.Date, TimeZoneId = parameters.TimeZoneId }
+            : null
     };
-
-    private static ReportLogParameters? Copy(ReportLogParameters? parameters) => parameters is null
-        ? null
-        : new ReportLogParameters { FileExtension = parameters.FileExtension, Date = parameters.Date, TimeZoneId = parameters.TimeZoneId };
 }

@@ -3,8 +3,9 @@ using System.Globalization;
 namespace Lordetro.Em2s.Application.Reporting.Storage;
 
 /// <summary>
-/// In-memory report definitions. Reports are built from the creation requests and stored whole;
-/// every read gives a fresh copy, with or without its series collection.
+/// In-memory report definitions. Each report is kept as the creation request it was last saved
+/// from, with its bookkeeping; every read builds a fresh report from it, with or without its series
+/// collection.
 /// </summary>
 internal sealed class InMemoryReportRepository : IReportRepository
 {
@@ -44,7 +45,7 @@ internal sealed class InMemoryReportRepository : IReportRepository
     {
         lock (this.store.Sync)
         {
-            return Task.FromResult(Copy(this.GetReport(reportId), queryExpand));
+            return Task.FromResult(this.Build(this.GetReport(reportId), queryExpand));
         }
     }
 
@@ -69,6 +70,7 @@ internal sealed class InMemoryReportRepository : IReportRepository
         lock (this.store.Sync)
         {
             var matches = this.store.Reports.Values
+                .Select(r => this.Build(r, queryExpand))
                 .Where(r => parents.Contains(r.ParentId) && Matches(r, queryFilter))
                 .OrderBy(r => r.Name, StringComparer.CurrentCultureIgnoreCase)
                 .ThenBy(r => r.CreatedDate)
@@ -76,7 +78,7 @@ internal sealed class InMemoryReportRepository : IReportRepository
 
             return Task.FromResult(new ReportsChunk
             {
-                Reports = matches.Skip(skip).Take(take).Select(r => Copy(r, queryExpand)).ToList(),
+                Reports = matches.Skip(skip).Take(take).ToList(),
                 TotalReportsCount = matches.Count
             });
         }
@@ -97,10 +99,7 @@ internal sealed class InMemoryReportRepository : IReportRepository
 
         lock (this.store.Sync)
         {
-            var report = this.Build(Guid.NewGuid(), request, accountId, now, accountId, now, 1);
-            this.store.Reports.Add(report.Id, report);
-
-            return Task.FromResult(new ReportReference { Id = report.Id });
+            return Task.FromResult(this.Save(new StoredReport(Guid.NewGuid(), request.Name, request, accountId, now, accountId, now, 1)));
         }
     }
 
@@ -114,11 +113,14 @@ internal sealed class InMemoryReportRepository : IReportRepository
         lock (this.store.Sync)
         {
             var existing = this.GetReport(reportId);
-            var report = this.Build(reportId, request, existing.CreatedBy, existing.CreatedDate, accountId, now, existing.VersionNumber + 1);
-            report.IsPersonal = existing.IsPersonal;
-            this.store.Reports[reportId] = report;
-
-            return Task.FromResult(new ReportReference { Id = reportId });
+            return Task.FromResult(this.Save(existing with
+            {
+                Name = request.Name,
+                Request = request,
+                LastModifiedBy = accountId,
+                LastModifiedDate = now,
+                VersionNumber = existing.VersionNumber + 1
+            }));
         }
     }
 
@@ -133,22 +135,37 @@ internal sealed class InMemoryReportRepository : IReportRepository
         lock (this.store.Sync)
         {
             var source = this.GetReport(reportId);
-            var culture = string.IsNullOrEmpty(source.LanguageCode) ? CultureInfo.CurrentUICulture : new CultureInfo(source.LanguageCode);
+            var culture = string.IsNullOrEmpty(source.Request.LanguageCode) ? CultureInfo.CurrentUICulture : new CultureInfo(source.Request.LanguageCode);
             var prefix = ReportingUIResources.ResourceManager.GetString(nameof(ReportingUIResources.PrefixOfCloneReport), culture);
-            var clone = Copy(source, ReportQueryExpandType.All, Guid.NewGuid(), $"{prefix} {source.Name}");
-            clone.CreatedBy = clone.LastModifiedBy = accountId;
-            clone.CreatedDate = clone.LastModifiedDate = now;
-            clone.VersionNumber = 1;
-            this.store.Reports.Add(clone.Id, clone);
-
-            return Task.FromResult(new ReportReference { Id = clone.Id });
+            return Task.FromResult(this.Save(source with
+            {
+                Id = Guid.NewGuid(),
+                Name = $"{prefix} {source.Name}",
+                CreatedBy = accountId,
+                CreatedDate = now,
+                LastModifiedBy = accountId,
+                LastModifiedDate = now,
+                VersionNumber = 1
+            }));
         }
     }
 
-    private Report GetReport(Guid reportId)
+    private StoredReport GetReport(Guid reportId)
         => this.store.Reports.TryGetValue(reportId, out var report)
             ? report
             : throw new ReportNotFoundException($"The report '{reportId}' was not found.");
+
+    /// <summary>
+    /// Call with the lock held. The report is built once first, so that an unknown template throws
+    /// before anything is stored.
+    /// </summary>
+    private ReportReference Save(StoredReport report)
+    {
+        _ = this.Build(report, ReportQueryExpandType.Minimal);
+        this.store.Reports[report.Id] = report;
+
+        return new ReportReference { Id = report.Id };
+    }
 
     private static bool Matches(Report report, ReportQueryFilter? filter)
     {
@@ -163,11 +180,14 @@ internal sealed class InMemoryReportRepository : IReportRepository
     }
 
     /// <summary>
-    /// Call with the lock held. An unknown template attachment or library template throws
-    /// <see cref="ReportTemplateNotFoundException"/>.
+    /// Call with the lock held. Builds a new report from the stored one, copying everything callers
+    /// may change (the report service rewrites series and data sources); series metadata and
+    /// validation state are left for the report service to fill. An unknown template attachment or
+    /// library template throws <see cref="ReportTemplateNotFoundException"/>.
     /// </summary>
-    private Report Build(Guid id, ReportCreationRequest request, string createdBy, DateTime createdDate, string modifiedBy, DateTime modifiedDate, int versionNumber)
+    private Report Build(StoredReport stored, ReportQueryExpandType queryExpand)
     {
+        var request = stored.Request;
         ReportTemplate? template = null;
         if (request.Template is not null)
         {
@@ -190,11 +210,10 @@ internal sealed class InMemoryReportRepository : IReportRepository
                 : throw new ReportTemplateNotFoundException($"The library template '{libraryTemplateId}' was not found.");
         }
 
-        var position = 0;
         return new Report
         {
-            Id = id,
-            Name = request.Name,
+            Id = stored.Id,
+            Name = stored.Name,
             Description = request.Description,
             ParentId = request.ParentId,
             Period = request.Period with { },
@@ -202,108 +221,42 @@ internal sealed class InMemoryReportRepository : IReportRepository
             NextPeriod = request.NextPeriod,
             ReportType = this.reportTypes.FirstOrDefault(t => string.Equals(t.Id, request.ReportTypeId, StringComparison.OrdinalIgnoreCase)),
             LanguageCode = request.LanguageCode,
-            CreatedBy = createdBy,
-            CreatedDate = createdDate,
-            LastModifiedBy = modifiedBy,
-            LastModifiedDate = modifiedDate,
-            VersionNumber = versionNumber,
+            CreatedBy = stored.CreatedBy,
+            CreatedDate = stored.CreatedDate,
+            LastModifiedBy = stored.LastModifiedBy,
+            LastModifiedDate = stored.LastModifiedDate,
+            VersionNumber = stored.VersionNumber,
             IsCompatibleV1 = request.IsCompatibleV1,
             Template = template,
             TemplateLibrary = library,
-            TimeSeriesCollection = new ReportTimeSeriesCollection
-            {
-                DataBufferAfter = request.TimeSeriesCollection.DataBufferAfter,
-                DataBufferBefore = request.TimeSeriesCollection.DataBufferBefore,
-                TimeSeries = request.TimeSeriesCollection.TimeSeries.Select(ts => new ReportTimeSeries
+            TimeSeriesCollection = queryExpand == ReportQueryExpandType.All
+                ? new ReportTimeSeriesCollection
                 {
-                    Position = position++,
-                    DataSource = ts.DataSource?.Copy()!,
-                    IncludeDate = ts.IncludeDate,
-                    DisplayValueType = ts.DisplayValueType,
-                    IncludeDataComment = ts.IncludeDataComment,
-                    IncludeDataValidity = ts.IncludeDataValidity,
-                    IncludeDataQuality = ts.IncludeDataQuality,
-                    IncludePreviousData = ts.IncludePreviousData,
-                    IncludeNextData = ts.IncludeNextData,
-                    IncludeTimeSeriesInfos = ts.IncludeTimeSeriesInfos,
-                    Aggregations = (ts.Aggregations ?? []).Select((a, index) => new ReportTimeSeriesAggregation
+                    DataBufferAfter = request.TimeSeriesCollection.DataBufferAfter,
+                    DataBufferBefore = request.TimeSeriesCollection.DataBufferBefore,
+                    TimeSeries = request.TimeSeriesCollection.TimeSeries.Select((ts, position) => new ReportTimeSeries
                     {
-                        AggregationMethod = a.AggregationMethod,
-                        MaximumGap = a.MaximumGap,
-                        IncludeDate = a.IncludeDate,
-                        Position = index,
-                        AggregationPeriod = a.AggregationPeriod with { }
+                        Position = position,
+                        DataSource = ts.DataSource?.Copy()!,
+                        IncludeDate = ts.IncludeDate,
+                        DisplayValueType = ts.DisplayValueType,
+                        IncludeDataComment = ts.IncludeDataComment,
+                        IncludeDataValidity = ts.IncludeDataValidity,
+                        IncludeDataQuality = ts.IncludeDataQuality,
+                        IncludePreviousData = ts.IncludePreviousData,
+                        IncludeNextData = ts.IncludeNextData,
+                        IncludeTimeSeriesInfos = ts.IncludeTimeSeriesInfos,
+                        Aggregations = (ts.Aggregations ?? []).Select((a, index) => new ReportTimeSeriesAggregation
+                        {
+                            AggregationMethod = a.AggregationMethod,
+                            MaximumGap = a.MaximumGap,
+                            IncludeDate = a.IncludeDate,
+                            Position = index,
+                            AggregationPeriod = a.AggregationPeriod with { }
+                        }).ToList()
                     }).ToList()
-                }).ToList()
-            }
+                }
+                : null
         };
     }
-
-    /// <summary>
-    /// A deep copy, so callers may change what they get (the report service rewrites series and
-    /// data sources) without touching the stored report. Series metadata and validation state are
-    /// not stored: they are filled by the report service on each read.
-    /// </summary>
-    private static Report Copy(Report report, ReportQueryExpandType queryExpand, Guid? id = null, string? name = null) => new()
-    {
-        Id = id ?? report.Id,
-        Name = name ?? report.Name,
-        Description = report.Description,
-        ParentId = report.ParentId,
-        Period = report.Period with { },
-        PreviousPeriod = report.PreviousPeriod,
-        NextPeriod = report.NextPeriod,
-        ReportType = report.ReportType,
-        LanguageCode = report.LanguageCode,
-        IsPersonal = report.IsPersonal,
-        CreatedBy = report.CreatedBy,
-        CreatedDate = report.CreatedDate,
-        LastModifiedBy = report.LastModifiedBy,
-        LastModifiedDate = report.LastModifiedDate,
-        VersionNumber = report.VersionNumber,
-        IsCompatibleV1 = report.IsCompatibleV1,
-        SupportedFormats = report.SupportedFormats?.ToList(),
-        DefaultGenerationFormat = report.DefaultGenerationFormat,
-        Template = report.Template is { } template
-            ? new ReportTemplate { TemplateId = template.TemplateId, FileName = template.FileName, ByteCount = template.ByteCount, FileFormat = template.FileFormat, DataInLine = template.DataInLine }
-            : null,
-        TemplateLibrary = report.TemplateLibrary is { } library
-            ? new ReportTemplateLibrary
-            {
-                TemplateId = library.TemplateId,
-                Name = library.Name,
-                Description = library.Description,
-                Category = new ReportTemplateLibraryCategory { CategoryId = library.Category.CategoryId, Name = library.Category.Name, Description = library.Category.Description },
-                Template = new ReportTemplate { TemplateId = library.Template.TemplateId, FileName = library.Template.FileName, ByteCount = library.Template.ByteCount, FileFormat = library.Template.FileFormat, DataInLine = library.Template.DataInLine }
-            }
-            : null,
-        TimeSeriesCollection = queryExpand == ReportQueryExpandType.All && report.TimeSeriesCollection is { } collection
-            ? new ReportTimeSeriesCollection
-            {
-                DataBufferAfter = collection.DataBufferAfter,
-                DataBufferBefore = collection.DataBufferBefore,
-                TimeSeries = collection.TimeSeries?.Select(ts => new ReportTimeSeries
-                {
-                    Position = ts.Position,
-                    DataSource = ts.DataSource?.Copy()!,
-                    IncludeDate = ts.IncludeDate,
-                    DisplayValueType = ts.DisplayValueType,
-                    IncludeDataComment = ts.IncludeDataComment,
-                    IncludeDataValidity = ts.IncludeDataValidity,
-                    IncludeDataQuality = ts.IncludeDataQuality,
-                    IncludePreviousData = ts.IncludePreviousData,
-                    IncludeNextData = ts.IncludeNextData,
-                    IncludeTimeSeriesInfos = ts.IncludeTimeSeriesInfos,
-                    Aggregations = ts.Aggregations?.Select(a => new ReportTimeSeriesAggregation
-                    {
-                        AggregationMethod = a.AggregationMethod,
-                        MaximumGap = a.MaximumGap,
-                        IncludeDate = a.IncludeDate,
-                        Position = a.Position,
-                        AggregationPeriod = a.AggregationPeriod with { }
-                    }).ToList()
-                }).ToList()
-            }
-            : null
-    };
 }

@@ -56,7 +56,7 @@ internal sealed class InMemoryReportSubscriptionRepository : IReportSubscription
                 FileFormat = request.FileFormat,
                 DataFilterId = request.DataFilterId,
                 PublishingChannel = request.PublishingChannel,
-                NextPublication = report.Period.ToRecurringPeriod().GetNext(now, this.timeService.TimeZone)
+                NextPublication = report.Request.Period.ToRecurringPeriod().GetNext(now, this.timeService.TimeZone)
             };
             this.store.Subscriptions.Add(subscription.Id, subscription);
 

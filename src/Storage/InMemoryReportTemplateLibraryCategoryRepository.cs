@@ -16,7 +16,7 @@ internal sealed class InMemoryReportTemplateLibraryCategoryRepository : IReportT
     {
         lock (this.store.Sync)
         {
-            return Task.FromResult(Copy(this.GetCategory(categoryId)));
+            return Task.FromResult(InMemoryReportingStore.Copy(this.GetCategory(categoryId)));
         }
     }
 
@@ -29,7 +29,7 @@ internal sealed class InMemoryReportTemplateLibraryCategoryRepository : IReportT
         {
             ICollection<ReportTemplateLibraryCategory> categories = this.store.Categories.Values
                 .OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase)
-                .Select(Copy)
+                .Select(InMemoryReportingStore.Copy)
                 .ToList();
             return Task.FromResult(categories);
         }
@@ -69,7 +69,4 @@ internal sealed class InMemoryReportTemplateLibraryCategoryRepository : IReportT
         => this.store.Categories.TryGetValue(categoryId, out var category)
             ? category
             : throw new ReportTemplateCategoryNotFoundException($"The template category '{categoryId}' was not found.");
-
-    private static ReportTemplateLibraryCategory Copy(ReportTemplateLibraryCategory category)
-        => new() { CategoryId = category.CategoryId, Name = category.Name, Description = category.Description };
 }

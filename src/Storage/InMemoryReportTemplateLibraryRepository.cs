@@ -98,7 +98,7 @@ internal sealed class InMemoryReportTemplateLibraryRepository : IReportTemplateL
         lock (this.store.Sync)
         {
             _ = this.GetEntry(templateId);
-            if (this.store.Reports.Values.Any(r => r.TemplateLibrary?.TemplateId == templateId))
+            if (this.store.Reports.Values.Any(r => r.Request.LibraryTemplateId == templateId))
             {
                 throw new ReportTemplateStillUsedException($"The library template '{templateId}' is still used by a report.");
             }

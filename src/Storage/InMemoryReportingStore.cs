@@ -4,7 +4,7 @@ namespace Lordetro.Em2s.Application.Reporting.Storage;
 /// The data behind the in-memory report repositories. Reports refer to template files and library
 /// entries, library entries to categories and subscriptions to reports, so they are kept together
 /// and every read or change holds the one <see cref="Sync"/> lock. Nothing kept here is handed out:
-/// the repositories give copies.
+/// the repositories give new objects built from it.
 /// </summary>
 internal sealed class InMemoryReportingStore
 {
@@ -22,10 +22,7 @@ internal sealed class InMemoryReportingStore
 
     public Dictionary<Guid, ReportTemplateLibraryCategory> Categories { get; } = [];
 
-    /// <summary>
-    /// Reports by id, held with their whole series collection.
-    /// </summary>
-    public Dictionary<Guid, Report> Reports { get; } = [];
+    public Dictionary<Guid, StoredReport> Reports { get; } = [];
 
     public Dictionary<Guid, ReportSubscription> Subscriptions { get; } = [];
 
@@ -41,17 +38,21 @@ internal sealed class InMemoryReportingStore
     /// </summary>
     public ReportTemplateLibrary ToLibrary(StoredLibraryEntry entry)
     {
-        var category = this.Categories[entry.CategoryId];
-
         return new ReportTemplateLibrary
         {
             TemplateId = entry.TemplateId,
             Name = entry.Name,
             Description = entry.Description,
-            Category = new ReportTemplateLibraryCategory { CategoryId = category.CategoryId, Name = category.Name, Description = category.Description },
+            Category = Copy(this.Categories[entry.CategoryId]),
             Template = this.Templates[entry.TemplateId].ToTemplate()
         };
     }
+
+    /// <summary>
+    /// Returns a copy of the category, as callers get it.
+    /// </summary>
+    public static ReportTemplateLibraryCategory Copy(ReportTemplateLibraryCategory category)
+        => new() { CategoryId = category.CategoryId, Name = category.Name, Description = category.Description };
 }
 
 /// <summary>
@@ -102,3 +103,17 @@ internal sealed class StoredTemplateFile
 /// A stored library template.
 /// </summary>
 internal sealed record StoredLibraryEntry(Guid TemplateId, string Name, string? Description, Guid CategoryId);
+
+/// <summary>
+/// A stored report: the creation request it was last saved from (kept as given, not copied), the
+/// name (a clone's differs from its request's) and its bookkeeping.
+/// </summary>
+internal sealed record StoredReport(
+    Guid Id,
+    string Name,
+    ReportCreationRequest Request,
+    string CreatedBy,
+    DateTime CreatedDate,
+    string LastModifiedBy,
+    DateTime LastModifiedDate,
+    int VersionNumber);
