@@ -2,10 +2,8 @@
 // as csv (own code) or as pdf (through PdfPig, with the standard Courier font).
 using System.Globalization;
 using System.Text;
-using UglyToad.PdfPig.Content;
-using UglyToad.PdfPig.Core;
+using Stubs;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
-using UglyToad.PdfPig.Writer;
 
 namespace Aspose.Cells;
 
@@ -34,60 +32,44 @@ internal static class TextFiles
     /// </summary>
     internal static void SavePdf(Workbook workbook, Stream stream)
     {
-        const double FontSize = 8, LineHeight = 10, Margin = 36, A4Width = 595;
-        using PdfDocumentBuilder builder = new();
-        PdfDocumentBuilder.AddedFont font = builder.AddStandard14Font(Standard14Font.Courier);
+        const double FontSize = 8, Margin = 36, A4Width = 595;
         int perLine = (int)((A4Width - 2 * Margin) / (0.6 * FontSize));
-        PdfPageBuilder page = null!;
-        double y = 0;
-        foreach (Worksheet sheet in workbook.Worksheets)
+        TextPdf.Write(stream, workbook.Worksheets.Select(sheet => Lines(sheet, workbook.Settings.CultureInfo, perLine)), Standard14Font.Courier, FontSize, lineHeight: 10, Margin);
+    }
+
+    private static List<string> Lines(Worksheet sheet, CultureInfo culture, int perLine)
+    {
+        int[] starts = new int[sheet.Cells.MaxDataColumn + 1];
+        for (int column = 1; column < starts.Length; column++)
+            starts[column] = starts[column - 1] + (int)Math.Round(sheet.Cells.ColumnWidths.GetValueOrDefault(column - 1, 8.43));
+        List<string> lines = [sheet.Name, string.Empty];
+        foreach (var row in Rows(sheet, culture))
         {
-            int[] starts = new int[sheet.Cells.MaxDataColumn + 1];
-            for (int column = 1; column < starts.Length; column++)
-                starts[column] = starts[column - 1] + (int)Math.Round(sheet.Cells.ColumnWidths.GetValueOrDefault(column - 1, 8.43));
-            List<string> lines = [sheet.Name, string.Empty];
-            foreach (var row in Rows(sheet, workbook.Settings.CultureInfo))
+            StringBuilder line = new();
+            int shift = 0;
+            foreach ((int column, string text) in row)
             {
-                StringBuilder line = new();
-                int shift = 0;
-                foreach ((int column, string text) in row)
+                int at = Math.Max(line.Length == 0 ? 0 : line.Length + 1, starts[column] - shift);
+                if (at > 0 && at + text.Length > perLine)
                 {
-                    int at = Math.Max(line.Length == 0 ? 0 : line.Length + 1, starts[column] - shift);
-                    if (at > 0 && at + text.Length > perLine)
-                    {
-                        if (line.Length > 0)
-                            AddWrapped(line.ToString());
-                        (line, shift, at) = (new(), starts[column], 0);
-                    }
-
-                    line.Append(' ', at - line.Length).Append(text);
+                    if (line.Length > 0)
+                        AddWrapped(line.ToString());
+                    (line, shift, at) = (new(), starts[column], 0);
                 }
 
-                AddWrapped(line.ToString());
+                line.Append(' ', at - line.Length).Append(text);
             }
 
-            void AddWrapped(string line)
-            {
-                for (int start = 0; start == 0 || start < line.Length; start += perLine)
-                    lines.Add(line.Substring(start, Math.Min(perLine, line.Length - start)));
-            }
-
-            y = 0;
-            foreach (string line in lines)
-            {
-                if (y < Margin)
-                {
-                    page = builder.AddPage(PageSize.A4);
-                    y = page.PageSize.Height - Margin;
-                }
-
-                if (line.Length > 0)
-                    page.AddText(Printable(line), FontSize, new PdfPoint(Margin, y), font);
-                y -= LineHeight;
-            }
+            AddWrapped(line.ToString());
         }
 
-        stream.Write(builder.Build());
+        return lines;
+
+        void AddWrapped(string line)
+        {
+            for (int start = 0; start == 0 || start < line.Length; start += perLine)
+                lines.Add(line.Substring(start, Math.Min(perLine, line.Length - start)));
+        }
     }
 
     /// <summary>Rows 0 to the last holding a value, each with its valued cells' (column, shown text).</summary>
@@ -97,9 +79,4 @@ internal static class TextFiles
         for (int row = 0, last = sheet.Cells.MaxDataRow; row <= last; row++)
             yield return rows[row].Select(c => (c.Column, c.GetText(culture))).ToList();
     }
-
-    /// <summary>PdfPig's standard fonts write plain ASCII only: accents are dropped, other characters show as '?'.</summary>
-    private static string Printable(string text) =>
-        new(text.Normalize(NormalizationForm.FormD).Where(ch => CharUnicodeInfo.GetUnicodeCategory(ch) != UnicodeCategory.NonSpacingMark)
-            .Select(ch => ch is '\u00A0' or '\u202F' ? ' ' : ch is >= ' ' and <= '~' ? ch : '?').ToArray());
 }

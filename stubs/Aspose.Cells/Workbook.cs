@@ -64,8 +64,6 @@ public class WorksheetCollection : IEnumerable<Worksheet>
 
     internal WorksheetCollection(Workbook workbook) => this.workbook = workbook;
 
-    public Worksheet this[int index] => sheets[index];
-
     /// <summary>The sheet of that name, or null.</summary>
     public Worksheet? this[string name] => sheets.FirstOrDefault(s => s.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
 

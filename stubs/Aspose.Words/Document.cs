@@ -1,13 +1,9 @@
 // Stand-in for Aspose.Words' Document (a paid library, not available here): a document is its
 // paragraphs' plain text, read from and written to .docx, and written to PDF through PdfPig.
-using System.Globalization;
 using System.IO.Compression;
-using System.Text;
 using System.Xml.Linq;
-using UglyToad.PdfPig.Content;
-using UglyToad.PdfPig.Core;
+using Stubs;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
-using UglyToad.PdfPig.Writer;
 
 namespace Aspose.Words;
 
@@ -50,7 +46,8 @@ public class Document
     {
         if (saveFormat == SaveFormat.Pdf)
         {
-            this.SavePdf(stream);
+            // One line per paragraph in Helvetica, at least one page.
+            TextPdf.Write(stream, [this.Paragraphs.DefaultIfEmpty(string.Empty)], Standard14Font.Helvetica, fontSize: 11, lineHeight: 14, margin: 50);
         }
         else
         {
@@ -81,37 +78,5 @@ public class Document
             using var part = zip.CreateEntry(name).Open();
             new XDocument(new XDeclaration("1.0", "UTF-8", "yes"), root).Save(part);
         }
-    }
-
-    /// <summary>One line per paragraph in Helvetica on A4 pages, a new page when one is full.</summary>
-    private void SavePdf(Stream stream)
-    {
-        const double FontSize = 11, LineHeight = 14, Margin = 50;
-        using var builder = new PdfDocumentBuilder();
-        var font = builder.AddStandard14Font(Standard14Font.Helvetica);
-        PdfPageBuilder? page = null;
-        var y = 0.0;
-        foreach (var paragraph in this.Paragraphs.DefaultIfEmpty(string.Empty))
-        {
-            if (page == null || y < Margin)
-            {
-                page = builder.AddPage(PageSize.A4);
-                y = page.PageSize.Height - Margin;
-            }
-
-            // The standard font writes printable ASCII only: accents are dropped, spaces made plain, others show as '?'.
-            var text = new string(paragraph.Normalize(NormalizationForm.FormD)
-                .Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
-                .Select(c => char.IsWhiteSpace(c) ? ' ' : c is >= ' ' and <= '~' ? c : '?').ToArray());
-            if (text.Length > 0)
-            {
-                page.AddText(text, FontSize, new PdfPoint(Margin, y), font);
-            }
-
-            y -= LineHeight;
-        }
-
-        var bytes = builder.Build();
-        stream.Write(bytes, 0, bytes.Length);
     }
 }

@@ -13,8 +13,6 @@ namespace Aspose.Words.Reporting;
 [Flags]
 public enum ReportBuildOptions
 {
-    None = 0,
-
     /// <summary>A template error is written into the text in place of its tag instead of thrown.</summary>
     InlineErrorText = 1,
 

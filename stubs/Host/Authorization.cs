@@ -4,28 +4,22 @@ using RallavikSystems.Em2s;
 
 namespace Lordetro.Em2s.Application.Authorization;
 
-/// <summary>A permission of a module, granted to profiles; it may sit under a parent permission.</summary>
+/// <summary>
+/// A permission of a module, granted to profiles; it may sit under a parent permission. Module, name
+/// and display name only describe it to the host's screens, so the stand-in keeps its parent alone.
+/// </summary>
 public sealed class ProfilePermission
 {
-    private ProfilePermission(string moduleName, string name, LocalizableString displayName, ProfilePermission? parent)
+    private ProfilePermission(ProfilePermission? parent)
     {
-        this.ModuleName = moduleName;
-        this.Name = name;
-        this.DisplayName = displayName;
         this.Parent = parent;
     }
-
-    public string ModuleName { get; }
-
-    public string Name { get; }
-
-    public LocalizableString DisplayName { get; }
 
     public ProfilePermission? Parent { get; }
 
     public static ProfilePermission Create(string moduleName, string name, LocalizableString displayName, ProfilePermission? parent = null)
     {
-        return new ProfilePermission(moduleName, name, displayName, parent);
+        return new ProfilePermission(parent);
     }
 }
 
@@ -49,10 +43,21 @@ public interface IAuthorizationChecker
     Task<bool> IsGrantedAsync(ProfilePermission permission, Guid hierarchyNodeId);
 }
 
-/// <summary>The grants per profile, kept for the life of the host (singleton).</summary>
-public sealed class ProfilePermissionGrants : IAuthorizationConfigurationContext
+/// <summary>
+/// Keeps the grants per profile for the life of the host (singleton) and checks against those of the
+/// current user's profile, the host setting "Host:CurrentUser:Profile". A permission counts as granted
+/// when it, or a permission below it, is granted to that profile. Grants are per profile, so every node
+/// gets the same answer.
+/// </summary>
+public sealed class ProfileAuthorization : IAuthorizationConfigurationContext, IAuthorizationChecker
 {
     private readonly Dictionary<string, List<ProfilePermission>> grants = new();
+    private readonly IConfiguration configuration;
+
+    public ProfileAuthorization(IConfiguration configuration)
+    {
+        this.configuration = configuration;
+    }
 
     public IAuthorizationConfigurationContext GrantPermissionsForProfile(string profile, params ProfilePermission[] permissions)
     {
@@ -66,44 +71,22 @@ public sealed class ProfilePermissionGrants : IAuthorizationConfigurationContext
         return this;
     }
 
-    public IReadOnlyList<ProfilePermission> GetGrantedPermissions(string profile)
-    {
-        lock (this.grants)
-            return this.grants.TryGetValue(profile, out List<ProfilePermission>? granted) ? granted.ToArray() : [];
-    }
-}
-
-/// <summary>
-/// Checks against the grants of the current user's profile, the host setting
-/// "Host:CurrentUser:Profile". A permission counts as granted when it, or a permission below it,
-/// is granted to that profile. Grants are per profile, so every node gets the same answer.
-/// </summary>
-public sealed class ProfileAuthorizationChecker : IAuthorizationChecker
-{
-    private readonly ProfilePermissionGrants grants;
-    private readonly IConfiguration configuration;
-
-    public ProfileAuthorizationChecker(ProfilePermissionGrants grants, IConfiguration configuration)
-    {
-        this.grants = grants;
-        this.configuration = configuration;
-    }
-
     public Task<bool> IsGrantedAsync(ProfilePermission permission, Guid hierarchyNodeId)
     {
         string? profile = this.configuration["Host:CurrentUser:Profile"];
-        if (string.IsNullOrEmpty(profile))
-            return Task.FromResult(false);
-
-        bool granted = this.grants.GetGrantedPermissions(profile).Any(grant => IsSelfOrBelow(grant, permission));
-        return Task.FromResult(granted);
+        lock (this.grants)
+        {
+            bool isGranted = profile != null && this.grants.TryGetValue(profile, out List<ProfilePermission>? granted)
+                && granted.Any(grant => IsSelfOrBelow(grant, permission));
+            return Task.FromResult(isGranted);
+        }
     }
 
     private static bool IsSelfOrBelow(ProfilePermission grant, ProfilePermission permission)
     {
         for (ProfilePermission? current = grant; current != null; current = current.Parent)
         {
-            if (current.ModuleName == permission.ModuleName && current.Name == permission.Name)
+            if (current == permission)
                 return true;
         }
 

@@ -28,9 +28,9 @@ public static class HostServiceCollectionExtensions
     /// <summary>Registers the stand-ins of the host's services, reading the host settings from <paramref name="configuration"/>.</summary>
     public static IServiceCollection AddHostServiceStandIns(this IServiceCollection services, IConfiguration configuration)
     {
-        services.AddSingleton<ProfilePermissionGrants>();
-        services.AddSingleton<IAuthorizationConfigurationContext>(provider => provider.GetRequiredService<ProfilePermissionGrants>());
-        services.AddSingleton<IAuthorizationChecker>(provider => new ProfileAuthorizationChecker(provider.GetRequiredService<ProfilePermissionGrants>(), configuration));
+        var authorization = new ProfileAuthorization(configuration);
+        services.AddSingleton<IAuthorizationConfigurationContext>(authorization);
+        services.AddSingleton<IAuthorizationChecker>(authorization);
         services.AddSingleton<IAuthorizationManager, AuthorizationManager>();
         services.AddSingleton<IResourceLocalizationProvider, ResourceLocalizationProvider>();
         services.AddSingleton(_ => new SiteApplication { Name = configuration["Host:SiteApplication:Name"] });

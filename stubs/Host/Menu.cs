@@ -21,15 +21,12 @@ public enum DeviceType
     Mobile
 }
 
-/// <summary>What a menu item is built with.</summary>
+/// <summary>What a menu item is built with; the stand-in's plain items need nothing from it.</summary>
 public sealed class MenuItemBuildContext
 {
     public MenuItemBuildContext(IServiceProvider serviceProvider)
     {
-        this.ServiceProvider = serviceProvider;
     }
-
-    public IServiceProvider ServiceProvider { get; }
 }
 
 /// <summary>A menu entry, holding every value its builder was given.</summary>

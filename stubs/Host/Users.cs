@@ -5,8 +5,6 @@ namespace Lordetro.Em2s.Application.Authorization;
 
 public sealed class User
 {
-    public required string Id { get; init; }
-
     public string? Email { get; init; }
 }
 
@@ -28,6 +26,6 @@ public sealed class ConfigurationUserManagementService : IUserManagementService
     public Task<User?> GetUserAsync(string userId)
     {
         IConfigurationSection section = this.configuration.GetSection($"Host:Users:{userId}");
-        return Task.FromResult(section.Exists() ? new User { Id = userId, Email = section["Email"] } : null);
+        return Task.FromResult(section.Exists() ? new User { Email = section["Email"] } : null);
     }
 }

@@ -5,21 +5,20 @@ namespace RallavikSystems.Em2s.ComputeMethods
 {
     public enum AggregateType { Average, Maximum, Minimum, Sum, Count, RectangleIntegral, TrapezoidalIntegral, StandardDeviation, Last, Median }
 
-    /// <summary>The period a compute method works on, and the services it may use.</summary>
-    public class ComputeMethodContext(System.IServiceProvider serviceProvider, DateTime start, DateTime end)
+    /// <summary>The period a compute method works on, and the services it may use; the aggregation here needs only the period end.</summary>
+    public class ComputeMethodContext
     {
-        public System.IServiceProvider ServiceProvider { get; } = serviceProvider;
+        public ComputeMethodContext(System.IServiceProvider serviceProvider, DateTime start, DateTime end) => End = end;
 
-        public DateTime Start { get; } = start;
-
-        public DateTime End { get; } = end;
+        public DateTime End { get; }
     }
 
-    public class AggregationContext(ComputeMethodContext computeMethodContext, IReadOnlyDictionary<string, object?>? parameters)
+    /// <summary>A compute method's context and parameters; the aggregation here takes no parameters.</summary>
+    public class AggregationContext
     {
-        public ComputeMethodContext ComputeMethodContext { get; } = computeMethodContext;
+        public AggregationContext(ComputeMethodContext computeMethodContext, IReadOnlyDictionary<string, object?>? parameters) => ComputeMethodContext = computeMethodContext;
 
-        public IReadOnlyDictionary<string, object?>? Parameters { get; } = parameters;
+        public ComputeMethodContext ComputeMethodContext { get; }
     }
 }
 

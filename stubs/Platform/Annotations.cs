@@ -3,19 +3,13 @@ using System.ComponentModel.DataAnnotations;
 
 namespace RallavikSystems.Em2s.DataAnnotations
 {
-    /// <summary>Rejects an empty Guid, an empty string and an empty collection; null passes.</summary>
+    /// <summary>Rejects an empty Guid.</summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter)]
     public sealed class NotEmptyAttribute : ValidationAttribute
     {
         public NotEmptyAttribute() : base("The {0} field must not be empty.") { }
 
-        public override bool IsValid(object? value) => value switch
-        {
-            Guid guid => guid != Guid.Empty,
-            string text => text.Length > 0,
-            System.Collections.IEnumerable items => items.GetEnumerator().MoveNext(),
-            _ => true
-        };
+        public override bool IsValid(object? value) => value is not Guid guid || guid != Guid.Empty;
     }
 }
 

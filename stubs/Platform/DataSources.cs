@@ -10,21 +10,12 @@ namespace Lordetro.Em2s.Application.Hierarchy
     /// <summary>What a hierarchy node offers to read data from (a module derives its own kinds).</summary>
     public abstract class DataSource { }
 
-    /// <summary>Gives the data source of a hierarchy node, or null when it has none.</summary>
-    public interface IDefaultHierarchyNodeDataSourceProvider
-    {
-        Type NodeType { get; }
+    /// <summary>A provider of hierarchy nodes' data sources, as the DataSources feature registers it (no host here asks it).</summary>
+    public interface IDefaultHierarchyNodeDataSourceProvider { }
 
-        DataSource? GetNodeDataSource(HierarchyNode node);
-    }
-
-    /// <summary>Data source provider for nodes of type <typeparamref name="TNode"/>; other nodes give null.</summary>
+    /// <summary>Data source provider for nodes of type <typeparamref name="TNode"/>.</summary>
     public abstract class DataSourceProvider<TNode> : IDefaultHierarchyNodeDataSourceProvider where TNode : HierarchyNode
     {
-        public Type NodeType => typeof(TNode);
-
-        public DataSource? GetNodeDataSource(HierarchyNode node) => node is TNode typedNode ? GetDataSourceInternal(typedNode) : null;
-
         protected DataSource? GetDataSourceInternal(TNode node) => GetDataSource(node);
 
         protected abstract DataSource? GetDataSource(TNode? node);

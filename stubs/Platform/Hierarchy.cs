@@ -40,15 +40,14 @@ namespace RallavikSystems.Em2s.Hierarchies
     /// <summary>Named values attached to a node when it is enriched for the current user.</summary>
     public class HierarchyNodeTags : Dictionary<string, object?> { }
 
-    /// <summary>A node as seen in a hierarchy, with the children the view lets through.</summary>
+    /// <summary>A node as seen in a hierarchy, with its subtree.</summary>
     public class HierarchyNodeView
     {
-        private string rootPath = "";
-
-        public HierarchyNodeView(HierarchyDefinition hierarchy, HierarchyNode node, IReadOnlyList<HierarchyNodeView> children)
+        internal HierarchyNodeView(HierarchyDefinition hierarchy, HierarchyNode node, string path, IReadOnlyList<HierarchyNodeView> children)
         {
             Hierarchy = hierarchy;
             Node = node;
+            Path = path;
             Children = children;
             foreach (var child in children)
             {
@@ -66,11 +65,7 @@ namespace RallavikSystems.Em2s.Hierarchies
         public HierarchyNodeView? Parent { get; private set; }
 
         /// <summary>The names from the hierarchy root down to this node, joined by backslashes.</summary>
-        public string Path
-        {
-            get => Parent is null ? rootPath : Parent.Path + "\\" + Node.Name;
-            internal set => rootPath = value;
-        }
+        public string Path { get; }
 
         public HierarchyNodeTags Tags { get; } = new();
 
@@ -84,21 +79,15 @@ namespace RallavikSystems.Em2s.Hierarchies
         internal IEnumerable<HierarchyNodeView> SelfAndDescendants() => Children.SelectMany(c => c.SelfAndDescendants()).Prepend(this);
     }
 
-    /// <summary>What part of a hierarchy a caller sees.</summary>
+    /// <summary>What a caller of GetNode sees: every node; the view built for the requested node is handed to <see cref="Visit"/>.</summary>
     public interface IHierarchyView
     {
-        /// <summary>Whether the node, and so its subtree, is seen.</summary>
-        bool Includes(HierarchyNode node);
-
-        /// <summary>Receives the view built for the requested node.</summary>
         void Visit(HierarchyNodeView view);
     }
 
-    /// <summary>Sees every node.</summary>
+    /// <summary>Sees every node and wants nothing more.</summary>
     public class FullHierarchyView : IHierarchyView
     {
-        public bool Includes(HierarchyNode node) => true;
-
         public void Visit(HierarchyNodeView view) { }
     }
 
@@ -106,7 +95,7 @@ namespace RallavikSystems.Em2s.Hierarchies
     {
         HierarchyDefinition? GetDefinition(string hierarchyName);
 
-        /// <summary>The view of a node and its subtree; null when the node is not in the hierarchy or not seen.</summary>
+        /// <summary>The view of a node and its subtree; null when the node is not in the hierarchy.</summary>
         HierarchyNodeView? GetNode(HierarchyDefinition definition, Guid nodeId, IHierarchyView? view = null);
 
         /// <summary>Runs the node filters registered for the view's hierarchy on its node, filling its tags.</summary>
@@ -155,22 +144,17 @@ namespace RallavikSystems.Em2s.Hierarchies
 
         public HierarchyNodeView? GetNode(HierarchyDefinition definition, Guid nodeId, IHierarchyView? view = null)
         {
-            view ??= new FullHierarchyView();
             HierarchyNodeView? result;
             lock (trees)
             {
-                result = trees.TryGetValue(definition.Name, out var tree) && tree.Nodes.TryGetValue(nodeId, out var node) && view.Includes(node)
-                    ? Build(tree, node, view)
+                result = trees.TryGetValue(definition.Name, out var tree) && tree.Nodes.TryGetValue(nodeId, out var node)
+                    ? Build(tree, node, PathOf(tree, nodeId))
                     : null;
-                if (result is not null)
-                {
-                    result.Path = GetPath(definition.Name, nodeId);
-                }
             }
 
             if (result is not null)
             {
-                view.Visit(result);
+                view?.Visit(result);
             }
 
             return result;
@@ -178,8 +162,8 @@ namespace RallavikSystems.Em2s.Hierarchies
 
         public HierarchyNodeTags Enrich(HierarchyNodeView view)
         {
-            var context = new EnrichContext(view);
-            foreach (var filterType in filters.Value.For(view.Hierarchy.Name))
+            var context = new EnrichContext(view.Tags);
+            foreach (var (_, filterType) in filters.Value.Filters.Where(f => f.HierarchyName == view.Hierarchy.Name))
             {
                 ((IHierarchyNodeFilter)services.GetRequiredService(filterType)).Enrich(view.Node, context);
             }
@@ -188,26 +172,20 @@ namespace RallavikSystems.Em2s.Hierarchies
         }
 
         /// <summary>The names from the root down to the node, joined by backslashes.</summary>
-        internal string GetPath(string hierarchyName, Guid nodeId)
+        private static string PathOf(Tree tree, Guid nodeId)
         {
-            lock (trees)
+            var names = new List<string>();
+            for (Guid? id = nodeId; id is { } current && tree.Nodes.TryGetValue(current, out var node); id = tree.Parents[current])
             {
-                var names = new List<string>();
-                if (trees.TryGetValue(hierarchyName, out var tree))
-                {
-                    for (Guid? id = nodeId; id is { } current && tree.Nodes.TryGetValue(current, out var node); id = tree.Parents[current])
-                    {
-                        names.Insert(0, node.Name);
-                    }
-                }
-
-                return string.Join("\\", names);
+                names.Insert(0, node.Name);
             }
+
+            return string.Join("\\", names);
         }
 
-        private static HierarchyNodeView Build(Tree tree, HierarchyNode node, IHierarchyView view) =>
-            new(tree.Definition, node, tree.Parents.Where(p => p.Value == node.Id).Select(p => tree.Nodes[p.Key]).Where(view.Includes)
-                .Select(child => Build(tree, child, view)).ToList());
+        private static HierarchyNodeView Build(Tree tree, HierarchyNode node, string path) =>
+            new(tree.Definition, node, path, tree.Parents.Where(p => p.Value == node.Id).Select(p => tree.Nodes[p.Key])
+                .Select(child => Build(tree, child, path + "\\" + child.Name)).ToList());
 
         private sealed record Tree(HierarchyDefinition Definition)
         {
@@ -216,12 +194,7 @@ namespace RallavikSystems.Em2s.Hierarchies
             public Dictionary<Guid, Guid?> Parents { get; } = new();
         }
 
-        private sealed class EnrichContext(HierarchyNodeView view) : IHierarchyNodeEnrichContext
-        {
-            public HierarchyNodeView View { get; } = view;
-
-            public HierarchyNodeTags Tags => View.Tags;
-        }
+        private sealed record EnrichContext(HierarchyNodeTags Tags) : IHierarchyNodeEnrichContext;
     }
 }
 
@@ -237,9 +210,7 @@ namespace Lordetro.Em2s.Application.Hierarchy
     /// <summary>The node filters registered per hierarchy name, in registration order.</summary>
     public class HierarchyNodeFilterRegistrations
     {
-        public List<(string HierarchyName, Type FilterType)> Filters { get; } = new();
-
-        internal IEnumerable<Type> For(string hierarchyName) => Filters.Where(f => f.HierarchyName == hierarchyName).Select(f => f.FilterType);
+        internal List<(string HierarchyName, Type FilterType)> Filters { get; } = new();
     }
 
     public class HierarchyFeatureOptions(IServiceCollection services)
@@ -272,8 +243,6 @@ namespace Lordetro.Em2s.Application.Web.API.Hierarchy
 {
     public interface IHierarchyNodeEnrichContext
     {
-        HierarchyNodeView View { get; }
-
         HierarchyNodeTags Tags { get; }
     }
 
@@ -299,8 +268,6 @@ namespace Lordetro.Em2s.Application.Web.API.Hierarchy
     /// <summary>Sees every node and hands on the ids of the parent node and all nodes below it.</summary>
     public class NodeHierarchyExtractor(Guid parentId, Action<IEnumerable<Guid>> extracted) : IHierarchyView
     {
-        public bool Includes(HierarchyNode node) => true;
-
         public void Visit(HierarchyNodeView view)
         {
             if (view.Find(parentId) is { } parent)

@@ -1,7 +1,7 @@
 // Stand-in for the host platform's JSON helpers (not available here).
-using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using RallavikSystems.Em2s.Metadata;
 
 namespace Lordetro.Em2s.Application.Json
 {
@@ -30,9 +30,7 @@ namespace Lordetro.Em2s.Application.Json
             }
 
             var name = typeName.GetString();
-            var type = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.OfType<Type>(); } })
-                .FirstOrDefault(t => t.Name == name && !t.IsAbstract && typeof(T).IsAssignableFrom(t))
+            var type = TypeMetadata.LoadedTypes().FirstOrDefault(t => t.Name == name && !t.IsAbstract && typeof(T).IsAssignableFrom(t))
                 ?? throw new JsonException($"No type named '{name}' derives from {typeof(T).Name}.");
             return (T?)document.RootElement.Deserialize(type, options);
         }

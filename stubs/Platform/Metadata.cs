@@ -28,12 +28,10 @@ namespace RallavikSystems.Em2s.Metadata
 
         /// <summary>Every type of the loaded assemblies that derives from or implements this one, at any depth.</summary>
         public IEnumerable<TypeMetadata> GetAllDerivedTypes() =>
-            AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(LoadableTypes)
-                .Where(t => t != ClrType && ClrType.IsAssignableFrom(t))
-                .Select(model.GetTypeMetadata);
+            LoadedTypes().Where(t => t != ClrType && ClrType.IsAssignableFrom(t)).Select(model.GetTypeMetadata);
 
-        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        /// <summary>The types of the loaded assemblies (those of an assembly that load, when some do not).</summary>
+        internal static IEnumerable<Type> LoadedTypes() => AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly =>
         {
             try
             {
@@ -43,7 +41,7 @@ namespace RallavikSystems.Em2s.Metadata
             {
                 return e.Types.OfType<Type>();
             }
-        }
+        });
     }
 
     public class ModelMetadata : IModelMetadata

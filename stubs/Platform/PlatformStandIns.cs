@@ -1,4 +1,4 @@
-// Registers the stand-ins of the host platform (not available here) as a host would.
+// Stand-in for the host platform's service registrations (not available here): registers the platform stand-ins as a host would.
 using Lordetro.Em2s.Application.Entities.Templating;
 using Lordetro.Em2s.Application.TimeSeries;
 using Microsoft.Extensions.Configuration;

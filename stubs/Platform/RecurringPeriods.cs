@@ -1,27 +1,24 @@
 // Stand-in for the host platform's recurring periods (not available here).
 namespace RallavikSystems.Em2s
 {
-    public enum SecondRecurringPeriodValue { One = 1, Two = 2, Five = 5, Ten = 10, Fifteen = 15, Twenty = 20, Thirty = 30 }
+    // A period value is its number (of seconds, minutes, hours, weeks, months, or the day of the month,
+    // the month of the year, the day of the week from Monday = 0); the values named are the defaults the module uses.
+    public enum SecondRecurringPeriodValue { Thirty = 30 }
 
-    public enum MinuteRecurringPeriodValue { One = 1, Two = 2, Five = 5, Ten = 10, Fifteen = 15, Twenty = 20, Thirty = 30 }
+    public enum MinuteRecurringPeriodValue { Thirty = 30 }
 
-    public enum HourRecurringPeriodValue { One = 1, Two = 2, Three = 3, Four = 4, Six = 6, Eight = 8, Twelve = 12 }
+    public enum HourRecurringPeriodValue { One = 1 }
 
-    public enum WeeklyRecurringPeriodValue { One = 1, Two = 2, Three = 3, Four = 4 }
+    public enum WeeklyRecurringPeriodValue { One = 1 }
 
-    public enum MonthlyRecurringPeriodValue { One = 1, Two = 2, Three = 3, Four = 4, Six = 6, Twelve = 12 }
+    public enum MonthlyRecurringPeriodValue { One = 1 }
 
-    public enum WeeklyDayOffset { Monday, Tuesday, Wednesday, Thursday, Friday, Saturday, Sunday }
+    public enum WeeklyDayOffset { Monday }
 
-    public enum Month { January = 1, February, March, April, May, June, July, August, September, October, November, December }
+    public enum Month { January = 1 }
 
     /// <summary>Day of the month; a day past the end of a shorter month falls on its last day.</summary>
-    public enum RecurringPeriodDayOffset
-    {
-        One = 1, Two, Three, Four, Five, Six, Seven, Eight, Nine, Ten, Eleven, Twelve, Thirteen, Fourteen, Fifteen, Sixteen,
-        Seventeen, Eighteen, Nineteen, Twenty, TwentyOne, TwentyTwo, TwentyThree, TwentyFour, TwentyFive, TwentySix,
-        TwentySeven, TwentyEight, TwentyNine, Thirty, ThirtyOne
-    }
+    public enum RecurringPeriodDayOffset { One = 1 }
 
     /// <summary>
     /// A schedule of boundaries laid in a time zone's local time. Times in and out are UTC.
@@ -70,44 +67,29 @@ namespace RallavikSystems.Em2s
             new DateTime(year, month, Math.Min((int)day, DateTime.DaysInMonth(year, month)));
     }
 
-    /// <summary>Every N seconds, aligned on the minute.</summary>
-    public class SecondRecurringPeriod(SecondRecurringPeriodValue value) : RecurringPeriod
+    /// <summary>Boundaries a fixed step apart, counted from 0001-01-01 local time and shifted.</summary>
+    public abstract class FixedStepRecurringPeriod(long step, long shift) : RecurringPeriod
     {
-        private long Step => (int)value * TimeSpan.TicksPerSecond;
-        protected override DateTime Boundary(long index) => new(index * Step);
-        protected override long ApproximateIndex(DateTime local) => local.Ticks / Step;
+        protected override DateTime Boundary(long index) => new(index * step + shift);
+        protected override long ApproximateIndex(DateTime local) => local.Ticks / step;
     }
+
+    /// <summary>Every N seconds, aligned on the minute.</summary>
+    public class SecondRecurringPeriod(SecondRecurringPeriodValue value) : FixedStepRecurringPeriod((int)value * TimeSpan.TicksPerSecond, 0);
 
     /// <summary>Every N minutes, aligned on the hour, shifted by a number of seconds.</summary>
-    public class MinuteRecurringPeriod(MinuteRecurringPeriodValue value, int offsetSeconds) : RecurringPeriod
-    {
-        private long Step => (int)value * TimeSpan.TicksPerMinute;
-        protected override DateTime Boundary(long index) => new(index * Step + offsetSeconds * TimeSpan.TicksPerSecond);
-        protected override long ApproximateIndex(DateTime local) => local.Ticks / Step;
-    }
+    public class MinuteRecurringPeriod(MinuteRecurringPeriodValue value, int offsetSeconds)
+        : FixedStepRecurringPeriod((int)value * TimeSpan.TicksPerMinute, offsetSeconds * TimeSpan.TicksPerSecond);
 
     /// <summary>Every N hours, aligned on the day, shifted by an offset.</summary>
-    public class HourRecurringPeriod(HourRecurringPeriodValue value, TimeSpan offset) : RecurringPeriod
-    {
-        private long Step => (int)value * TimeSpan.TicksPerHour;
-        protected override DateTime Boundary(long index) => new DateTime(index * Step) + offset;
-        protected override long ApproximateIndex(DateTime local) => local.Ticks / Step;
-    }
+    public class HourRecurringPeriod(HourRecurringPeriodValue value, TimeSpan offset) : FixedStepRecurringPeriod((int)value * TimeSpan.TicksPerHour, offset.Ticks);
 
     /// <summary>Every day at midnight plus an offset.</summary>
-    public class DailyRecurringPeriod(TimeSpan offset) : RecurringPeriod
-    {
-        protected override DateTime Boundary(long index) => new DateTime(index * TimeSpan.TicksPerDay) + offset;
-        protected override long ApproximateIndex(DateTime local) => local.Ticks / TimeSpan.TicksPerDay;
-    }
+    public class DailyRecurringPeriod(TimeSpan offset) : FixedStepRecurringPeriod(TimeSpan.TicksPerDay, offset.Ticks);
 
     /// <summary>Every N weeks on a day of the week plus an offset (weeks counted from 0001-01-01, a Monday).</summary>
-    public class WeeklyRecurringPeriod(WeeklyRecurringPeriodValue value, WeeklyDayOffset day, TimeSpan offset) : RecurringPeriod
-    {
-        private int Days => 7 * (int)value;
-        protected override DateTime Boundary(long index) => DateTime.MinValue.AddDays(index * Days + (int)day) + offset;
-        protected override long ApproximateIndex(DateTime local) => local.Ticks / TimeSpan.TicksPerDay / Days;
-    }
+    public class WeeklyRecurringPeriod(WeeklyRecurringPeriodValue value, WeeklyDayOffset day, TimeSpan offset)
+        : FixedStepRecurringPeriod(7 * (int)value * TimeSpan.TicksPerDay, (int)day * TimeSpan.TicksPerDay + offset.Ticks);
 
     /// <summary>Every N months (counted from January) on a day of the month plus an offset.</summary>
     public class MonthlyRecurringPeriod(MonthlyRecurringPeriodValue value, RecurringPeriodDayOffset day, TimeSpan offset) : RecurringPeriod

@@ -11,7 +11,7 @@ namespace RallavikSystems.Em2s.Runtime
         {
             Services = services;
             Configuration = configuration;
-            Features = new RuntimeFeatures(services, configuration);
+            Features = new RuntimeFeatures(services);
         }
 
         public IServiceCollection Services { get; }
@@ -24,14 +24,8 @@ namespace RallavikSystems.Em2s.Runtime
     /// <summary>Entry point of the feature extension methods (Hierarchy, DataSources, UserReports...).</summary>
     public class RuntimeFeatures
     {
-        public RuntimeFeatures(IServiceCollection services, IConfiguration configuration)
-        {
-            Services = services;
-            Configuration = configuration;
-        }
+        internal RuntimeFeatures(IServiceCollection services) => Services = services;
 
         public IServiceCollection Services { get; }
-
-        public IConfiguration Configuration { get; }
     }
 }

@@ -10,20 +10,18 @@ using RallavikSystems.Em2s.TimeSeries;
 
 namespace Lordetro.Em2s.Application.Entities.Templating
 {
-    /// <summary>Marks a property of an entity as shown to templates.</summary>
+    /// <summary>Marks a property of an entity as shown to templates (here every public property is).</summary>
     [AttributeUsage(AttributeTargets.Property)]
-    public sealed class EntityPropertyAttribute(bool required = false) : Attribute
+    public sealed class EntityPropertyAttribute : Attribute
     {
-        public bool Required { get; } = required;
+        public EntityPropertyAttribute(bool required = false)
+        {
+        }
     }
 
     /// <summary>A public property of an entity type, read by name from templates.</summary>
     public class EntityProperty(PropertyInfo property)
     {
-        public string Name => property.Name;
-
-        public bool Required { get; } = property.GetCustomAttribute<EntityPropertyAttribute>()?.Required ?? false;
-
         public object? GetValue(object entity) => property.GetValue(entity);
     }
 
@@ -35,8 +33,6 @@ namespace Lordetro.Em2s.Application.Entities.Templating
             .Where(p => p.CanRead && p.GetIndexParameters().Length == 0)
             .GroupBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
             .ToDictionary(g => g.Key, g => new EntityProperty(g.First()), StringComparer.OrdinalIgnoreCase);
-
-        public Type Type { get; } = type;
 
         public EntityProperty? GetProperty(string name) => properties.GetValueOrDefault(name);
     }
@@ -78,13 +74,8 @@ namespace Lordetro.Em2s.Application.Entities.Templating
 
         public Task<ScalarDataSource?> GetScalarDataSourceAsync(EntityHierarchyNode node, string timeSeriesName)
         {
-            var child = View(node)?.Children
-                .Select(c => c.Node)
-                .OfType<EntityHierarchyNode>()
-                .FirstOrDefault(c => c.Entity is ScalarTimeSeries ts && ts.Name == timeSeriesName);
-            return Task.FromResult(child is null
-                ? null
-                : new ScalarDataSource((ScalarTimeSeries)child.Entity, hierarchies.GetPath(DefaultHierarchyDefinitions.WorkspaceHierarchy, child.Id)));
+            var child = View(node)?.Children.FirstOrDefault(c => c.Node is EntityHierarchyNode { Entity: ScalarTimeSeries ts } && ts.Name == timeSeriesName);
+            return Task.FromResult(child?.Node is EntityHierarchyNode { Entity: ScalarTimeSeries series } ? new ScalarDataSource(series, child.Path) : null);
         }
 
         private HierarchyNodeView? View(EntityHierarchyNode node) =>
@@ -115,11 +106,12 @@ namespace Lordetro.Em2s.Application.TimeSeries
         public DataSamplesType DataSamplesType { get; set; } = DataSamplesType.Measured;
     }
 
-    public record DataSourceContext(DateTime ApplicationTime, Guid EntityNodeId);
+    /// <summary>The application time and entity node a data source is read for; the stand-in's data sources need neither.</summary>
+    public sealed class DataSourceContext;
 
     public class DataSourceContextFactory
     {
-        public DataSourceContext Create(DateTime applicationTime, Guid entityNodeId) => new(applicationTime, entityNodeId);
+        public DataSourceContext Create(DateTime applicationTime, Guid entityNodeId) => new();
     }
 
     public record TimeSeriesInformation(Guid Id, string Name, string Description, string Path, DisplayUnitInformation? DisplayUnit);

@@ -14,13 +14,7 @@ namespace RallavikSystems.Em2s
     public sealed class DataSampleStatus
     {
         public static readonly DataSampleStatus Raw = new(nameof(Raw), DataSampleValidityStatus.Valid);
-        public static readonly DataSampleStatus AutoCorrected = new(nameof(AutoCorrected), DataSampleValidityStatus.AutoCorrected);
-        public static readonly DataSampleStatus Validated = new(nameof(Validated), DataSampleValidityStatus.ManuallyValidated);
-        public static readonly DataSampleStatus Invalidated = new(nameof(Invalidated), DataSampleValidityStatus.ManuallyInvalidated);
-        public static readonly DataSampleStatus Hidden = new(nameof(Hidden), DataSampleValidityStatus.ManuallyHidden);
-        public static readonly DataSampleStatus Modified = new(nameof(Modified), DataSampleValidityStatus.ManuallyModified);
         public static readonly DataSampleStatus Substitution = new(nameof(Substitution), DataSampleValidityStatus.ManuallyModified);
-        public static readonly DataSampleStatus Copy = new(nameof(Copy), DataSampleValidityStatus.ManuallyModified);
 
         private DataSampleStatus(string name, DataSampleValidityStatus validity) => (Name, Validity) = (name, validity);
 
@@ -61,15 +55,15 @@ namespace RallavikSystems.Em2s
             Quality = quality;
         }
 
-        public DateTime Time { get; init; }
+        public DateTime Time { get; }
 
         public T Value { get; init; }
 
         public bool IsMissing { get; init; }
 
-        public DataSampleStatus Status { get; init; }
+        public DataSampleStatus Status { get; }
 
-        public DataSampleQuality Quality { get; init; }
+        public DataSampleQuality Quality { get; }
 
         public DataSampleRecords<T> RecordByStatus { get; init; } = new();
 
@@ -141,15 +135,15 @@ namespace RallavikSystems.Em2s.TimeSeries
     /// <summary>Samples from From to To, both included.</summary>
     public class IntervalTimeSeriesQuery(DateTime from, DateTime to) : TimeSeriesQuery
     {
-        public DateTime From { get; set; } = from;
+        public DateTime From { get; } = from;
 
-        public DateTime To { get; set; } = to;
+        public DateTime To { get; } = to;
     }
 
     /// <summary>Up to DataSampleCount samples at or after (AfterTime) or at or before Time, in time order.</summary>
     public class InstantTimeSeriesQuery(DateTime time) : TimeSeriesQuery
     {
-        public DateTime Time { get; set; } = time;
+        public DateTime Time { get; } = time;
 
         public bool AfterTime { get; set; }
 
@@ -214,9 +208,10 @@ namespace RallavikSystems.Em2s.TimeSeries
     /// <summary>A time series of numbers.</summary>
     public class ScalarTimeSeries : TimeSeriesBase<double> { }
 
-    public record TimeSeriesDataContainer(string Name)
+    /// <summary>Where samples and comments are kept; the stand-in has one, the default.</summary>
+    public sealed class TimeSeriesDataContainer
     {
-        public static readonly TimeSeriesDataContainer Default = new("Default");
+        internal static readonly TimeSeriesDataContainer Default = new();
     }
 
     public interface ITimeSeriesDataContainerManager
@@ -243,18 +238,20 @@ namespace RallavikSystems.Em2s.TimeSeries
         Task<DataSamplesComments> FindAsync(TimeSeriesDataContainer container, TimeSeriesBase<double> timeSeries, DataSamplesCommentCriteria criteria, CancellationToken cancellationToken = default);
     }
 
-    /// <summary>In-memory comments per container, series and time; the host seeds them with <see cref="AddComment"/>.</summary>
+    /// <summary>
+    /// In-memory comments per series and time, all in the one (default) container; the host seeds them
+    /// with <see cref="AddComment"/>.
+    /// </summary>
     public class DataSamplesCommentStore : IDataSamplesCommentManager
     {
-        private readonly ConcurrentDictionary<(string Container, Guid Series), ConcurrentBag<(DateTime Time, DataSamplesComment Comment)>> comments = new();
+        private readonly ConcurrentDictionary<Guid, ConcurrentBag<(DateTime Time, DataSamplesComment Comment)>> comments = new();
 
-        public void AddComment(Guid timeSeriesId, DateTime time, string message, DateTime updatedDateTime, TimeSeriesDataContainer? container = null) =>
-            comments.GetOrAdd(((container ?? TimeSeriesDataContainer.Default).Name, timeSeriesId), _ => new())
-                .Add((time, new DataSamplesComment(message, updatedDateTime)));
+        public void AddComment(Guid timeSeriesId, DateTime time, string message, DateTime updatedDateTime) =>
+            comments.GetOrAdd(timeSeriesId, _ => new()).Add((time, new DataSamplesComment(message, updatedDateTime)));
 
         public Task<DataSamplesComments> FindAsync(TimeSeriesDataContainer container, TimeSeriesBase<double> timeSeries, DataSamplesCommentCriteria criteria, CancellationToken cancellationToken = default)
         {
-            var found = comments.TryGetValue((container.Name, timeSeries.Id), out var bag) ? bag.ToArray() : [];
+            var found = comments.TryGetValue(timeSeries.Id, out var bag) ? bag.ToArray() : [];
             var times = found
                 .Where(c => c.Time >= criteria.Interval.Start && c.Time <= criteria.Interval.End)
                 .GroupBy(c => c.Time)

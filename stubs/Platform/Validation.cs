@@ -1,4 +1,5 @@
-// Stand-in for the host platform's argument validation helpers (not available here).
+// Stand-in for the host platform's helpers (not available here): argument validation, running async work
+// synchronously, job progress and localizable strings.
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using Lordetro.Em2s.Security.Authorization.Core.Values;
@@ -33,13 +34,9 @@ namespace RallavikSystems.Em2s
         public static DateTime IsUtcDateTime(this DateTime value, [CallerArgumentExpression(nameof(value))] string? name = null) =>
             value.Kind != DateTimeKind.Utc ? throw new ArgumentException("The date time must be in UTC.", name) : value;
 
-        /// <summary>Whether the text is a valid value of the given kind, handing on its parsed form.</summary>
+        /// <summary>Whether the text is a valid value of the given kind (the one kind: a non-empty Guid), handing on its parsed form.</summary>
         public static bool IsValid(string? value, CommonValidities validity, out Guid result) =>
-            validity switch
-            {
-                CommonValidities.AttachmentReference => Guid.TryParse(value, out result) && result != Guid.Empty,
-                _ => throw new ArgumentOutOfRangeException(nameof(validity))
-            };
+            Guid.TryParse(value, out result) && result != Guid.Empty;
     }
 
     /// <summary>Runs asynchronous work to completion from synchronous code.</summary>
