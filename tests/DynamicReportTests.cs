@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using Lordetro.Em2s.Application.BuildingBlocks.Entities;
 using Lordetro.Em2s.Application.Hierarchy;
 using Lordetro.Em2s.Application.Reporting.Dynamic;
+using Lordetro.Em2s.Application.Web.API.Hierarchy;
 using Microsoft.Extensions.DependencyInjection;
 using RallavikSystems.Em2s.Hierarchies;
 using RallavikSystems.Em2s.TimeSeries;
@@ -145,6 +146,12 @@ public class DynamicReportTests
         Assert.Null(await Get(workspace.Site, new EntityHierarchyNode(workspace.Flow)));
         await Assert.ThrowsAsync<ArgumentException>(() => Get(workspace.Site, b, typeof(ScalarTimeSeries).FullName!));
         await Assert.ThrowsAsync<ArgumentException>(() => provider.GetAllAsync(new() { ParentHierarchyNodeId = workspace.Site.Id, EntityType = "Nope" }));
+
+        // The single lookup sees the parent through the host's hierarchy view, as the list does.
+        var seen = new List<Guid>();
+        var viewed = new DynamicReportEntityProvider(host.Get<DynamicReportEntityTypeFilterService>(), host.Get<IHierarchyService>(), new NodeHierarchyExtractor(a.Id, seen.AddRange));
+        Assert.Same(b, await viewed.GetAsync(new() { ParentHierarchyNodeId = a.Id, EntityHierarchyNodeId = b.Id, EntityType = siteType }));
+        Assert.Equal([a.Id, b.Id], seen);
     }
 
     /// <summary>A host that allows the given entity types in dynamic reports.</summary>

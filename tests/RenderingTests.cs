@@ -64,6 +64,24 @@ public class RenderingTests
     }
 
     [Fact]
+    public async Task KeepsAnXlsWithinItsColumnsAndHeadsAnAddedInLineSheetLikeTheFirst()
+    {
+        using var host = new TestHost();
+        var ws = new TestWorkspace(host);
+        var template = await host.Get<IReportAttachmentService>().SaveAsync("inline.xlsx", Template(), default);
+        // Each series takes two columns, or two rows in line: 128 fill the 256 columns of an .xls sheet.
+        var series = Enumerable.Range(0, 129).Select(_ => Series(ws.Flow, date: true)).ToArray();
+        async Task<HSSFWorkbook> Xls(ReportCreationTemplateRequest? inLine = null) =>
+            new(new MemoryStream((await RenderAsync(host, Request(ws, ReportPeriodType.Day, series, inLine), March1, ".xls")).Content));
+
+        var columns = (await Xls()).GetSheet("Data");
+        var added = (await Xls(new() { TemplateId = template.Id, DataInLine = true })).GetSheet("Data_C1");
+
+        Assert.Equal("Flow|2024-03-01T23:00:00|23", At(columns, [(1, 254), (27, 254), (27, 255)]));
+        Assert.Equal("2024-03-01T00:00:00|Generation Timestamp|Flow|Timestamp|2024-03-01T01:00:00|Flow", At(added, [(0, 0), (0, 1), (2, 0), (2, 1), (2, 3), (4, 0)]));
+    }
+
+    [Fact]
     public async Task LaysOutTheDefaultTemplateInColumnsAndALibraryTemplateInTheV1Layout()
     {
         using var host = new TestHost();

@@ -30,8 +30,7 @@ internal class DynamicReportEntityProvider : IDynamicReportEntityProvider
     public Task<IReadOnlyCollection<EntityHierarchyNode>> GetAllAsync(DynamicReportEntityProviderQuery query, CancellationToken cancellationToken = default)
     {
         var definition = this.hierarchyService.GetDefinition(DefaultHierarchyDefinitions.WorkspaceHierarchy);
-        // Here the node is resolved through the hierarchy view, which the single lookup below does
-        // not pass.
+        // The node is resolved through the hierarchy view, as in the single lookup below.
         var parentView = this.hierarchyService.GetNode(definition, query.ParentHierarchyNodeId, this.hierarchyView);
 
         // The type code has to be one that the filter service registered; any other code throws.
@@ -50,7 +49,7 @@ internal class DynamicReportEntityProvider : IDynamicReportEntityProvider
     public Task<EntityHierarchyNode?> GetAsync(DynamicReportEntityProviderSingleQuery query, CancellationToken cancellationToken = default)
     {
         var definition = this.hierarchyService.GetDefinition(DefaultHierarchyDefinitions.WorkspaceHierarchy);
-        var parentView = this.hierarchyService.GetNode(definition, query.ParentHierarchyNodeId);
+        var parentView = this.hierarchyService.GetNode(definition, query.ParentHierarchyNodeId, this.hierarchyView);
         // Returns null when the entity node is not found under the given parent.
         var entityView = parentView.Find(query.EntityHierarchyNodeId);
         if (entityView is null)

@@ -154,7 +154,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
             var node = hierarchyService.GetNode(hierarchyDefinition, parentIdGetter(report));
             if (node is null)
             {
-                logger.LogError("No hierarchy node found matching identifier: {ParentId}", report.ParentId);
+                logger.LogError("No hierarchy node found matching identifier: {ParentId}", parentIdGetter(report));
                 throw new HierarchyNotFoundException();
             }
             bool variablesHasBeenRemoved = false;

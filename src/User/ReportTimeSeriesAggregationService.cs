@@ -30,8 +30,9 @@ namespace Lordetro.Em2s.Application.Reporting.User
             // Samples must be in ascending time order, because the index only moves forward across
             // periods.
             var samples = dataCollection.Select(d => (DataSample<double>)d).ToArray();
-            // Aligns to the period boundary at or before start. The loop then begins at the
-            // boundary after it, and it ends once a period start reaches end.
+            // Aligns to the last period boundary before start. The loop then begins at the
+            // boundary after it (start itself when start is a boundary), and it ends once a
+            // period start reaches end.
             var realStart = period.GetPrevious(start, timeZone);
             var index = 0;
             for (var periodStart = period.GetNext(realStart, timeZone); periodStart < end; periodStart = period.GetNext(periodStart, timeZone))

@@ -74,7 +74,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
                 SaveFormat.Auto => (MaxRowCount: 1048576, MaxColumnCount: 16384),
                 SaveFormat.Xlsm => (MaxRowCount: 1048576, MaxColumnCount: 16384),
                 SaveFormat.Xlsx => (MaxRowCount: 1048576, MaxColumnCount: 16384),
-                SaveFormat.Excel97To2003 => (MaxRowCount: 65536, MaxColumnCount: 16384),
+                SaveFormat.Excel97To2003 => (MaxRowCount: 65536, MaxColumnCount: 256),
                 SaveFormat.Ods => (MaxRowCount: 65536, MaxColumnCount: 16384),
                 _ => throw new ArgumentOutOfRangeException(nameof(saveFormat), saveFormat, null),
             };
@@ -282,14 +282,14 @@ namespace Lordetro.Em2s.Application.Reporting.User
             reportLogCreationRequest.RowCount += data.Count;
             // The raw series is left out only when it has aggregations, shows no value
             // and has no date column; in that case only the aggregates appear.
-            if (!timeSeries.Aggregations.Any() || timeSeries.IncludeDate || timeSeries.DisplayValueType != ReportTimeSeriesDisplayValueType.None)
+            if (!(timeSeries.Aggregations?.Any() ?? false) || timeSeries.IncludeDate || timeSeries.DisplayValueType != ReportTimeSeriesDisplayValueType.None)
             {
                 reportTimeSeriesData.AddTimeSeries(timeSeries.DataSource, timeSeries.Metadata, timeSeries.IsError, timeSeries.IncludeDate, timeSeries.DisplayValueType, timeSeries.IncludeDataComment,
                     timeSeries.IncludeDataValidity, timeSeries.IncludeDataQuality, timeSeries.IncludePreviousData, timeSeries.IncludeNextData, timeSeries.IncludeTimeSeriesInfos, cellDataFormat, data);
             }
 
             var index = 0;
-            foreach (var aggregation in timeSeries.Aggregations)
+            foreach (var aggregation in timeSeries.Aggregations ?? [])
             {
                 var aggregationPeriod = aggregation.AggregationPeriod.ToRecurringPeriod();
                 // Aggregates are computed over the whole data interval including the margins, and

@@ -85,11 +85,10 @@ namespace Lordetro.Em2s.Application.Reporting.User
                     int nextRowIndex = isCompatibleV1 ? 2 : 1;
 
                     // The data is too long to be written in one worksheet
-                    if (timeSeriesColumnIndex > ReportRenderParameter.MaxWorksheetColumnLimitation)
+                    if (timeSeriesColumnIndex + timeSeries.NumberOfColumnsUsed > ReportRenderParameter.MaxWorksheetColumnLimitation)
                     {
                         // Stops only the inner loop; the outer loop moves on to the next build
-                        // series, where the same check fails again at once because the index never
-                        // drops.
+                        // series, where the same check is made for its first series.
                         break;
                     }
 

@@ -189,8 +189,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
         /// </summary>
         private void FillWorksheet(Workbook workbook, Worksheet dataWorksheet, ReportRenderParameter parameters, IDictionary<string, Worksheet> workSheetData, CancellationToken cancellationToken)
         {
-            // The first series starts at row 2 of the first sheet, while series on added sheets
-            // start at row 0.
+            // The first series starts at row 2, below the header rows, on every data sheet.
             int nextRowIndex = 2;
             foreach (ReportTimeSeriesRendererContext timeSeriesData in BuildTimeSeries.SelectMany(timeSeries => timeSeries.GetTimeSeries()))
             {
@@ -269,9 +268,8 @@ namespace Lordetro.Em2s.Application.Reporting.User
                 dataWorksheet = workbook.Worksheets.Add(newWorksheetName);
 
                 workSheetData.Add(newWorksheetName, dataWorksheet);
-                // On the new sheet writing starts at row 0, even though the header applied just
-                // below may also use the top rows.
-                nextRowIndex = 0;
+                // On the new sheet writing starts at row 2, below the header applied just below.
+                nextRowIndex = 2;
 
                 ApplyWorksheetHeader(dataWorksheet, Period, parameters.IsCompatibleV1);
             }

@@ -154,6 +154,10 @@ internal class ReportTimeSeriesRender
             // its column.
             void AppendColumn(string sourceType)
             {
+                // A column past the last one of the format is left out, as on the data sheet.
+                if (index >= ReportRenderParameter.MaxWorksheetColumnLimitation)
+                    return;
+
                 startRow = 2;
                 string path = series.Metadata.Path.Replace("\\", " > ");
 
