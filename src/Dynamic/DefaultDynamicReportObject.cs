@@ -1,9 +1,8 @@
 namespace Lordetro.Em2s.Application.Reporting.Dynamic;
 
 using System;
+using RallavikSystems.Em2s;
 using Lordetro.Em2s.Application.Entities.Templating;
-
-using Value = RallavikSystems.Em2s.LocalizableString;
 
 public class DefaultDynamicReportObject : IDynamicReportObject, IFormattable
 {
@@ -22,7 +21,7 @@ public class DefaultDynamicReportObject : IDynamicReportObject, IFormattable
 
         // Value types, strings and localizable strings are leaves without entity metadata, so
         // property lookups on them return null.
-        if (!type.IsValueType && type != typeof(string) && type != typeof(Value))
+        if (!type.IsValueType && type != typeof(string) && type != typeof(LocalizableString))
         {
             entityTemplateMetadata = entityTemplateMetadataProvider.GetEntityMetadata(type);
         }
