@@ -46,7 +46,7 @@ internal class DynamicReportEntityTypeFilterService
 
         // Each configured type expands to itself and all of its derived types, with abstract types
         // and interfaces removed.
-        var typeMetadataList = this.options.EntityTypes
+        var entityTypes = this.options.EntityTypes
             .SelectMany(filter => this.Collect(filter.EntityType))
             .Select(typeMetadata => new DynamicReportEntityType
             {
@@ -57,7 +57,7 @@ internal class DynamicReportEntityTypeFilterService
             .ToList();
 
         Dictionary<string, DynamicReportEntityType> cache = new Dictionary<string, DynamicReportEntityType>();
-        foreach (var dynamicReportEntityType in typeMetadataList)
+        foreach (var dynamicReportEntityType in entityTypes)
         {
             // TryAdd keeps the first entry when configured hierarchies overlap, so duplicate codes
             // do not throw.
