@@ -18,14 +18,14 @@ public class DynamicReportReadOnlyListWrapper<T> : IReadOnlyList<T>
     [SuppressMessage("Style", "IDE0046:Convert to conditional expression", Justification = "Null checking")]
     public DynamicReportReadOnlyListWrapper(IReadOnlyList<T> samples)
     {
-        var emptySamples = samples;
+        var samplesOrEmpty = samples;
 
         if (samples == null)
         {
-            emptySamples = Array.Empty<T>();
+            samplesOrEmpty = Array.Empty<T>();
         }
 
-        this.samples = emptySamples;
+        this.samples = samplesOrEmpty;
     }
 
     /// <summary>
