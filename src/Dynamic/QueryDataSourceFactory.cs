@@ -401,13 +401,13 @@ public class QueryDataSourceFactory : IDynamicReportDataSourceFactory
 
             var seriesIndex = 0;
 
-            foreach (var t in tsList)
+            foreach (var series in tsList)
             {
-                foreach (var ts in t)
+                foreach (var sample in series)
                 {
                     // If one series has two samples at the same time, the later one overwrites the
                     // earlier in that slot.
-                    merge[ts.Time].Series[seriesIndex] = ts;
+                    merge[sample.Time].Series[seriesIndex] = sample;
                 }
 
                 seriesIndex++;
