@@ -125,8 +125,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
         private HierarchyNodeView? Locate(ReportDataSource dataSource, HierarchyNodeView reportParentNode)
         {
             var tsId = GetTimeSeriesId(dataSource);
-            var val = reportParentNode.FindEntity(tsId);
-            return val;
+            return reportParentNode.FindEntity(tsId);
         }
 
         /// <summary>
@@ -314,8 +313,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
             // next samples when they were requested.
             DataSamplesCommentCriteria commentCriteria = new DataSamplesCommentCriteria(new IntervalTime(samplesToConvert.First().Time, samplesToConvert.Last().Time));
 
-            DataSamplesComments comments = await dataSamplesCommentManager.FindAsync(dataContainer, timeSeries, commentCriteria, cancellationToken);
-            return comments;
+            return await dataSamplesCommentManager.FindAsync(dataContainer, timeSeries, commentCriteria, cancellationToken);
         }
     }
 }

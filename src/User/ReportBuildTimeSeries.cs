@@ -135,7 +135,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
         /// </summary>
         private static string GetAggregationMethodName(ReportAggregationMethodType method)
         {
-            var aggregationMethodName = method switch
+            return method switch
             {
                 ReportAggregationMethodType.Average => ReportingUIResources.ReportAggregationMethodType_Average,
                 ReportAggregationMethodType.Maximum => ReportingUIResources.ReportAggregationMethodType_Maximum,
@@ -149,7 +149,6 @@ namespace Lordetro.Em2s.Application.Reporting.User
                 ReportAggregationMethodType.Median => ReportingUIResources.ReportAggregationMethodType_Median,
                 _ => throw new ArgumentOutOfRangeException(nameof(method), method, null),
             };
-            return aggregationMethodName;
         }
     }
 }

@@ -18,9 +18,7 @@ internal class ReportDataSourceManager(IServiceProvider serviceProvider)
 
         var contentProvider = GetDataSourceContentProvider(dataSource);
 
-        var result = await contentProvider.GetDescriptionAsync(dataSource, reportParentNode, cancellationToken);
-        
-        return result;
+        return await contentProvider.GetDescriptionAsync(dataSource, reportParentNode, cancellationToken);
     }
 
     public async Task<IReadOnlyList<ReportTimeSeriesDataSample>> GetDataAsync(ReportDataSource dataSource, ReportContentQuery query, CancellationToken cancellationToken = default)
@@ -30,9 +28,7 @@ internal class ReportDataSourceManager(IServiceProvider serviceProvider)
 
         var contentProvider = GetDataSourceContentProvider(dataSource);
 
-        var result = await contentProvider.GetDataAsync(dataSource, query, cancellationToken);
-
-        return result;
+        return await contentProvider.GetDataAsync(dataSource, query, cancellationToken);
     }
     
     private IReportDataSourceContentProvider GetDataSourceContentProvider(ReportDataSource dataSource)
@@ -44,8 +40,6 @@ internal class ReportDataSourceManager(IServiceProvider serviceProvider)
 
         // GetRequiredService throws when nothing is registered; if the registered service is not
         // an IReportDataSourceContentProvider, the cast yields null.
-        var result = serviceProvider.GetRequiredService(contentProviderType) as IReportDataSourceContentProvider;
-
-        return result;
+        return serviceProvider.GetRequiredService(contentProviderType) as IReportDataSourceContentProvider;
     }    
 }

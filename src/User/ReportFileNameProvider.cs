@@ -22,9 +22,7 @@ internal class ReportFileNameProvider(ITimeService timeService, IReportFileExten
             throw new InvalidOperationException("The file extension '" + fileExtension + "' is not supported.");
         }
 
-        var fileName = GetName(reportName, reportPeriod, fileExtension, start, cultureInfo);
-
-        return fileName;
+        return GetName(reportName, reportPeriod, fileExtension, start, cultureInfo);
     }
 
     /// <summary>
@@ -32,9 +30,7 @@ internal class ReportFileNameProvider(ITimeService timeService, IReportFileExten
     /// </summary>
     public string GetDisplayName(string reportName, ReportPeriod reportPeriod, DateTime start, CultureInfo cultureInfo)
     {
-        var displayName = GetName(reportName, reportPeriod, string.Empty, start, cultureInfo);
-
-        return displayName;
+        return GetName(reportName, reportPeriod, string.Empty, start, cultureInfo);
     }
 
     /// <summary>
@@ -46,9 +42,7 @@ internal class ReportFileNameProvider(ITimeService timeService, IReportFileExten
         var dayOfWeek = (int)cultureInfo.Calendar.GetDayOfWeek(date);
         // Sunday (0) is treated as 7; e.g. Sunday 2 Jan 2022 shifts back to Thursday 30 Dec 2021
         // and so falls in week 52.
-        var weekNumber = cultureInfo.Calendar.GetWeekOfYear(date.AddDays(4 - (dayOfWeek == 0 ? 7 : dayOfWeek)), CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
-
-        return weekNumber;
+        return cultureInfo.Calendar.GetWeekOfYear(date.AddDays(4 - (dayOfWeek == 0 ? 7 : dayOfWeek)), CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
     }
 
     private string GetName(string reportName, ReportPeriod reportPeriod, string fileExtension, DateTime start, CultureInfo cultureInfo)
@@ -58,7 +52,7 @@ internal class ReportFileNameProvider(ITimeService timeService, IReportFileExten
             throw new ArgumentNullException(nameof(reportName));
         }
 
-        if (reportPeriod == null!)
+        if (reportPeriod == null)
         {
             throw new ArgumentNullException(nameof(reportPeriod));
         }
@@ -88,8 +82,6 @@ internal class ReportFileNameProvider(ITimeService timeService, IReportFileExten
                        };
 
         // Template placeholders are {0} local start, {1} week number and {2} report name.
-        var name = string.Format(cultureInfo, template, localStart, weekNumber, reportName) + fileExtension;
-
-        return name;
+        return string.Format(cultureInfo, template, localStart, weekNumber, reportName) + fileExtension;
     }
 }
