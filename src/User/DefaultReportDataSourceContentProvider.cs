@@ -287,7 +287,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
                     }
                 }
 
-                var ds = new ReportTimeSeriesDataSample(
+                var reportDataSample = new ReportTimeSeriesDataSample(
                     dataSample: convertedValue is null
                         ? DataSample<double>.CreateMissing(dataSample.Time)
                         : dataSample.Create().WithValue(convertedValue.Value),
@@ -297,7 +297,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
                     Comment = comment?.Message
                 };
 
-                reportDataSamples.Add(ds);
+                reportDataSamples.Add(reportDataSample);
             }
 
             return reportDataSamples;

@@ -24,8 +24,8 @@ public static class RecurringPeriodExtensions
             case ReportPeriodType.Minute:
                 // Only the seconds component of the offset is used here, so an offset of 1 min 15
                 // s gives 15.
-                var totalSeconds = reportPeriod.Offset?.Seconds ?? 0;
-                return new MinuteRecurringPeriod(reportPeriod.MinutePeriodValue ?? MinuteRecurringPeriodValue.Thirty, totalSeconds);
+                var offsetSeconds = reportPeriod.Offset?.Seconds ?? 0;
+                return new MinuteRecurringPeriod(reportPeriod.MinutePeriodValue ?? MinuteRecurringPeriodValue.Thirty, offsetSeconds);
 
             case ReportPeriodType.Hour:
                 return new HourRecurringPeriod(reportPeriod.HourPeriodValue ?? HourRecurringPeriodValue.One, reportPeriod.Offset ?? TimeSpan.Zero);

@@ -237,7 +237,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
                     parentIds.Add(parentId);
                     break;
                 case ReportQueryRecursionOption.All:
-                    hierarchyService.GetNode(hierarchyDefinition, parentId, new NodeHierarchyExtractor(parentId, id => parentIds.AddRange(id)));
+                    hierarchyService.GetNode(hierarchyDefinition, parentId, new NodeHierarchyExtractor(parentId, ids => parentIds.AddRange(ids)));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(queryRecursionOption), queryRecursionOption, null);

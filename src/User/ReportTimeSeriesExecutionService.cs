@@ -65,7 +65,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
         /// Returns the sheet size limits of each output format so the renderers can stay within
         /// them; PDF and CSV have no practical limit, and an unlisted format throws.
         /// </summary>
-        private static (int rows, int columns) GetMaxWorksheetRowLimitation(SaveFormat saveFormat)
+        private static (int rows, int columns) GetMaxWorksheetLimitations(SaveFormat saveFormat)
         {
             return saveFormat switch
             {
@@ -134,7 +134,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
 
                 // rendering
                 var cultureInfo = new CultureInfo(report.LanguageCode);
-                var (maxRowCount, maxColumnCount) = GetMaxWorksheetRowLimitation(asposeSaveFormat);
+                var (maxRowCount, maxColumnCount) = GetMaxWorksheetLimitations(asposeSaveFormat);
                 var renderParameter = new ReportRenderParameter()
                 {
                     TimeZoneInfo = timeService.TimeZone,

@@ -127,8 +127,8 @@ namespace Lordetro.Em2s.Application.Reporting.User
         {
             // The description never goes into column 0; the first series puts it in column 1,
             // while later series use their own starting column.
-            int rows = nextColumnIndex == 0 ? 1 : nextColumnIndex;
-            Cell cell = dataWorksheet.Cells[nextRowIndex++, rows];
+            int startColumn = nextColumnIndex == 0 ? 1 : nextColumnIndex;
+            Cell cell = dataWorksheet.Cells[nextRowIndex++, startColumn];
 
             if (isCompatibleV1)
             {
@@ -145,7 +145,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
 
                 cell.PutValue(timeSeries.Name);
 
-                dataWorksheet.Cells[nextRowIndex++, rows].PutValue(timeSeries.Path);
+                dataWorksheet.Cells[nextRowIndex++, startColumn].PutValue(timeSeries.Path);
             }
 
         }

@@ -96,8 +96,8 @@ namespace Lordetro.Em2s.Application.Reporting.User
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                int rows = nextRowIndex;
-                AppendDateIfNeeded(dataWorksheet, timeSeries, columnIndex, ref rows, time);
+                int rowIndex = nextRowIndex;
+                AppendDateIfNeeded(dataWorksheet, timeSeries, columnIndex, ref rowIndex, time);
 
                 // A timestamp with no sample still takes a column, so all series share the same
                 // column for each timestamp.
@@ -107,13 +107,13 @@ namespace Lordetro.Em2s.Application.Reporting.User
                     continue;
                 }
 
-                AppendDataValue(dataWorksheet, timeSeries, columnIndex, ref rows, dataSample);
+                AppendDataValue(dataWorksheet, timeSeries, columnIndex, ref rowIndex, dataSample);
 
-                AppendDataValidityIfNeeded(dataWorksheet, timeSeries, columnIndex, ref rows, dataSample);
+                AppendDataValidityIfNeeded(dataWorksheet, timeSeries, columnIndex, ref rowIndex, dataSample);
 
-                AppendDataQualityIfNeeded(dataWorksheet, timeSeries, columnIndex, ref rows, dataSample);
+                AppendDataQualityIfNeeded(dataWorksheet, timeSeries, columnIndex, ref rowIndex, dataSample);
 
-                AppendDataCommentIfNeeded(dataWorksheet, timeSeries, columnIndex, ref rows, dataSample);
+                AppendDataCommentIfNeeded(dataWorksheet, timeSeries, columnIndex, ref rowIndex, dataSample);
 
                 columnIndex++;
             }
