@@ -261,7 +261,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
 
             var reportDataSamples = new List<ReportTimeSeriesDataSample>();
 
-            foreach (var dataSample in samplesToConvert.Where(s => (object?)s != null))
+            foreach (var dataSample in samplesToConvert.Where(s => s != null))
             {
                 // SingleOrDefault throws if the comment result holds two entries with the same
                 // time.
