@@ -71,10 +71,10 @@ namespace Lordetro.Em2s.Application.Reporting.User
             {
                 SaveFormat.Pdf => (MaxRowCount: int.MaxValue, MaxColumnCount: int.MaxValue),
                 SaveFormat.Csv => (MaxRowCount: int.MaxValue, MaxColumnCount: int.MaxValue),
-                SaveFormat.Auto => (MaxRowCount: 1048576, MaxColumnCount: 16384),
-                SaveFormat.Xlsm => (MaxRowCount: 1048576, MaxColumnCount: 16384),
-                SaveFormat.Xlsx => (MaxRowCount: 1048576, MaxColumnCount: 16384),
-                SaveFormat.Excel97To2003 => (MaxRowCount: 65536, MaxColumnCount: 256),
+                SaveFormat.Auto => (MaxRowCount: ReportConstants.Excel.XlsxFormat.MaxRows, MaxColumnCount: ReportConstants.Excel.XlsxFormat.MaxColumns),
+                SaveFormat.Xlsm => (MaxRowCount: ReportConstants.Excel.XlsxFormat.MaxRows, MaxColumnCount: ReportConstants.Excel.XlsxFormat.MaxColumns),
+                SaveFormat.Xlsx => (MaxRowCount: ReportConstants.Excel.XlsxFormat.MaxRows, MaxColumnCount: ReportConstants.Excel.XlsxFormat.MaxColumns),
+                SaveFormat.Excel97To2003 => (MaxRowCount: ReportConstants.Excel.XlsFormat.MaxRows, MaxColumnCount: ReportConstants.Excel.XlsFormat.MaxColumns),
                 SaveFormat.Ods => (MaxRowCount: 65536, MaxColumnCount: 16384),
                 _ => throw new ArgumentOutOfRangeException(nameof(saveFormat), saveFormat, null),
             };

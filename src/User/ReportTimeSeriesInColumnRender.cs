@@ -82,7 +82,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
                     cancellationToken.ThrowIfCancellationRequested();
                     // In V1-compatible layout the description starts one row lower (row 2 instead
                     // of row 1) for every series.
-                    int nextRowIndex = isCompatibleV1 ? 2 : 1;
+                    int nextRowIndex = isCompatibleV1 ? ReportConstants.Worksheet.Data.StartRowV1 : ReportConstants.Worksheet.Data.StartRow;
 
                     // The data is too long to be written in one worksheet
                     if (timeSeriesColumnIndex + timeSeries.NumberOfColumnsUsed > ReportRenderParameter.MaxWorksheetColumnLimitation)
@@ -186,7 +186,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
             // When the series starts at column 0 the description starts at column 1, so one column
             // fewer is merged; e.g. 4 columns used at index 0 merges columns 1 to 3.
             int mergeCount = nextColumnIndex == 0 ? timeSeries.NumberOfColumnsUsed - 1 : timeSeries.NumberOfColumnsUsed;
-            int rowIndex = ReportRenderParameter.IsCompatibleV1 ? 2 : 1;
+            int rowIndex = ReportRenderParameter.IsCompatibleV1 ? ReportConstants.Worksheet.Data.StartRowV1 : ReportConstants.Worksheet.Data.StartRow;
 
             // A single-column series at index 0 leaves nothing to merge.
             if (mergeCount <= 0)

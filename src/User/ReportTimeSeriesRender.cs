@@ -83,23 +83,23 @@ internal class ReportTimeSeriesRender
     {
         // In V1-compatible layout the generation stamp moves to row 1, sharing that row with the
         // period end in column 0.
-        int row = compatibleV1 ? 1 : 0;
+        int row = compatibleV1 ? ReportConstants.Worksheet.Data.GenerationDateRowV1 : ReportConstants.Worksheet.Data.GenerationDateRow;
 
         string generationTimestamp = GetResource("GenerationTimestamp");
 
-        dataWorksheet.Cells[row, 1].PutValue(generationTimestamp);
-        Cell cell = dataWorksheet.Cells[row, 2];
+        dataWorksheet.Cells[row, ReportConstants.Worksheet.Data.GenerationDateLabelColumn].PutValue(generationTimestamp);
+        Cell cell = dataWorksheet.Cells[row, ReportConstants.Worksheet.Data.GenerationDateColumn];
         // Generation time is taken in UTC and shown in the report time zone, like the period
         // bounds below.
         cell.PutValue(TimeZoneInfo.ConvertTime(DateTime.UtcNow, ReportRenderParameter.TimeZoneInfo));
         ApplyDateTimeFormat(cell, ReportRenderParameter.Culture);
 
         // Period start and end always go to cells A1 and A2, whatever the layout mode.
-        cell = dataWorksheet.Cells[0, 0];
+        cell = dataWorksheet.Cells[ReportConstants.Worksheet.Data.IntervalStartRow, ReportConstants.Worksheet.Data.IntervalStartColumn];
         cell.PutValue(TimeZoneInfo.ConvertTime(period.Start, ReportRenderParameter.TimeZoneInfo));
         ApplyDateTimeFormat(cell, ReportRenderParameter.Culture);
 
-        cell = dataWorksheet.Cells[1, 0];
+        cell = dataWorksheet.Cells[ReportConstants.Worksheet.Data.IntervalEndRow, ReportConstants.Worksheet.Data.IntervalEndColumn];
         cell.PutValue(TimeZoneInfo.ConvertTime(period.End, ReportRenderParameter.TimeZoneInfo));
         ApplyDateTimeFormat(cell, ReportRenderParameter.Culture);
     }
