@@ -16,7 +16,7 @@ internal class DefaultReportTemplateFileProvider
     {
         var workbook = new Workbook();
         workbook.Worksheets.Clear();
-        workbook.Worksheets.Add("Data");
+        workbook.Worksheets.Add(ReportConstants.Worksheet.Names.DataWorksheetName);
         using (MemoryStream memory = new())
         {
             workbook.Save(memory, SaveFormat.Xlsx);
@@ -31,7 +31,7 @@ internal class DefaultReportTemplateFileProvider
                                                           {
                                                               Content = defaultTemplateFileContent,
                                                               FileFormat = ReportTemplateFormat.Excel,
-                                                              FileName = "default.xlsx",
+                                                              FileName = ReportConstants.DefaultReportTemplateFileName,
                                                               TemplateId = Guid.Empty
                                                           };
 }

@@ -25,12 +25,12 @@ namespace Lordetro.Em2s.Application.Reporting.User
             Workbook wb = CreateWorkbookFromTemplate(parameters.Culture);
 
             // Worksheets
-            Worksheet wsData = CreateOrClearWorksheet(wb, "Data");
+            Worksheet wsData = CreateOrClearWorksheet(wb, ReportConstants.Worksheet.Names.DataWorksheetName);
             // Keys are compared ignoring case, so "data" and "Data" name the same entry; only
             // sheets held here get their columns resized.
             Dictionary<string, Worksheet> worksheets = new(StringComparer.OrdinalIgnoreCase)
             {
-                ["Data"] = wsData
+                [ReportConstants.Worksheet.Names.DataWorksheetName] = wsData
             };
 
             // Header to create a new line
@@ -39,8 +39,8 @@ namespace Lordetro.Em2s.Application.Reporting.User
             // Fill sheet
             FillWorksheet(wsData, parameters.IsCompatibleV1, cancellationToken);
 
-            Worksheet wsHeader = CreateOrClearWorksheet(wb, "Header");
-            worksheets["Header"] = wsHeader;
+            Worksheet wsHeader = CreateOrClearWorksheet(wb, ReportConstants.Worksheet.Names.HeaderWorksheetName);
+            worksheets[ReportConstants.Worksheet.Names.HeaderWorksheetName] = wsHeader;
 
             // Header to create a new line
             ApplyWorksheetHeader(wsHeader, Period, true);

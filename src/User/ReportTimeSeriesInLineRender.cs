@@ -25,10 +25,10 @@ namespace Lordetro.Em2s.Application.Reporting.User
             Workbook wb = CreateWorkbookFromTemplate(parameters.Culture);
 
             // Worksheets
-            Worksheet wsData = CreateOrClearWorksheet(wb, "Data");
+            Worksheet wsData = CreateOrClearWorksheet(wb, ReportConstants.Worksheet.Names.DataWorksheetName);
             Dictionary<string, Worksheet> worksheets = new(StringComparer.OrdinalIgnoreCase)
             {
-                ["Data"] = wsData
+                [ReportConstants.Worksheet.Names.DataWorksheetName] = wsData
             };
 
             // Header to create a new line
@@ -37,8 +37,8 @@ namespace Lordetro.Em2s.Application.Reporting.User
             // Fill sheet
             FillWorksheet(wb, wsData, parameters, worksheets, cancellationToken);
 
-            Worksheet wsHeader = CreateOrClearWorksheet(wb, "Header");
-            worksheets["Header"] = wsHeader;
+            Worksheet wsHeader = CreateOrClearWorksheet(wb, ReportConstants.Worksheet.Names.HeaderWorksheetName);
+            worksheets[ReportConstants.Worksheet.Names.HeaderWorksheetName] = wsHeader;
 
             // Header to create a new line
             ApplyWorksheetHeader(wsHeader, Period, true);
