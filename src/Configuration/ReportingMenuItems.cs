@@ -7,5 +7,5 @@ internal static class ReportingMenuItems
     /// <summary>
     /// Menu item identifiers are derived from Group, so changing Group renames all of them.
     /// </summary>
-    public const string DynamicReportd = $"{Group}.dynamic-reports";
+    public const string DynamicReports = $"{Group}.dynamic-reports";
 }
