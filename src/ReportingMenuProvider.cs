@@ -1,5 +1,6 @@
 using Microsoft.FeatureManagement;
 using Lordetro.Em2s.Application.Web.API.Abstractions.Menu;
+using Lordetro.Em2s.Application.Reporting.Configuration;
 
 namespace Lordetro.Em2s.Application.Reporting;
 
@@ -32,7 +33,7 @@ internal class ReportingMenuProvider : IMenuProvider
                 .WithRouterLink("/reporting/user-reports")
                 .WithOrder(250)
                 .WithIconCssClass("fas fa-books")
-                .WithId("core.reports")
+                .WithId(ReportingMenuItems.Group)
                 .WithProfilesPermissions(ReportingHierarchicalPermissions.ListReports)
                 .Build();
 
@@ -49,7 +50,7 @@ internal class ReportingMenuProvider : IMenuProvider
                 new MenuItemBuildContext(this.serviceProvider),
                 MenuCategory.Core)
             .WithRouterLink("/reporting/user-reports")
-            .WithId("core.reports.user-reports")
+            .WithId(ReportingMenuItems.UserReports)
             .WithProfilesPermissions(ReportingHierarchicalPermissions.ListReports)
             .Build();
 
@@ -61,7 +62,7 @@ internal class ReportingMenuProvider : IMenuProvider
                 new MenuItemBuildContext(this.serviceProvider),
                 MenuCategory.Core)
             .WithRouterLink("/reporting/dynamic-reports")
-            .WithId("core.reports.dynamic-reports")
+            .WithId(ReportingMenuItems.DynamicReports)
             .WithProfilesPermissions(ReportingHierarchicalPermissions.GenerateDynamicReports)
             .Build();
 
@@ -74,7 +75,7 @@ internal class ReportingMenuProvider : IMenuProvider
                 MenuCategory.Core)
             .WithOrder(250)
             .WithIconCssClass("fas fa-books")
-            .WithId("core.reports")
+            .WithId(ReportingMenuItems.Group)
             .WithDeviceTypes(DeviceType.Desktop, DeviceType.Mobile)
             .AddChild(userReportsMenuItem)
             .AddChild(dynamicReportsMenuItem)
