@@ -147,7 +147,7 @@ public static class ReportingCoreExtensions
     {
         // Binds ReportOptions from the "Em2s:ReportOptions" configuration section; a missing
         // section leaves the defaults.
-        _ = context.Services.Configure<ReportOptions>(context.Configuration.GetSection("Em2s:ReportOptions"));
+        _ = context.Services.Configure<ReportOptions>(context.Configuration.GetSection(ReportOptions.Key));
 
         return context;
     }
