@@ -56,12 +56,12 @@ internal class ReportTemplateFileExtensionProvider
         {
             return null;
         }
-        var lastIndexOf = path.LastIndexOf('.');
-        if (lastIndexOf >= 0)
+        var lastDotIndex = path.LastIndexOf('.');
+        if (lastDotIndex >= 0)
         {
             // Takes text after the last dot, so "a.tar.xlsx" maps to ".xlsx" and "dir.v1/file"
             // yields "/file", which is unknown.
-            return path.Substring(lastIndexOf);
+            return path.Substring(lastDotIndex);
         }
         return null;
     }
