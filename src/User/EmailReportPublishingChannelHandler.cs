@@ -95,7 +95,7 @@ internal class EmailReportPublishingChannelHandler : ReportPublishingChannelHand
 
         // The attachment is sent as generic binary; its type is carried by FileName, e.g.
         // "report.xlsx".
-        var attachementBodyPart = new MimePart(new ContentType("application", "octet-stream"))
+        var attachmentBodyPart = new MimePart(new ContentType("application", "octet-stream"))
         {
             Content = new MimeContent(new MemoryStream(generationResult.Content)),
             ContentDisposition = new ContentDisposition(ContentDisposition.Attachment),
@@ -106,7 +106,7 @@ internal class EmailReportPublishingChannelHandler : ReportPublishingChannelHand
         var multipart = new Multipart("mixed");
         // When the renderer gives no content type, the body is sent as "plain".
         multipart.Add(new TextPart(notification.ContentType ?? "plain") { Text = notification.Content });
-        multipart.Add(attachementBodyPart);
+        multipart.Add(attachmentBodyPart);
 
         var emailMessage = new MimeMessage { Subject = notification.Title, Body = multipart };
         emailMessage.To.Add(mailboxAddress);

@@ -51,9 +51,9 @@ namespace Lordetro.Em2s.Application.Reporting.User
         {
             // The hierarchy node is looked up from newParentId rather than the stored parent, so
             // time series are validated against the destination node before the move is applied.
-            var (report, variablesHasBeenRemoved) = await GetReportAsync(hierarchyName, reportId, _ => newParentId, ReportQueryExpandType.All, cancellationToken);
+            var (report, variablesHaveBeenRemoved) = await GetReportAsync(hierarchyName, reportId, _ => newParentId, ReportQueryExpandType.All, cancellationToken);
             report.ParentId = newParentId;
-            return new ChangeParentReportResult { Report = report, VariablesHaveBeenRemoved = variablesHasBeenRemoved };
+            return new ChangeParentReportResult { Report = report, VariablesHaveBeenRemoved = variablesHaveBeenRemoved };
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
         {
             var result = new List<ReportTimeSeries>();
             var position = 0;
-            var variablesHasBeenRemoved = false;
+            var variablesHaveBeenRemoved = false;
             foreach (var timeSeries in report.TimeSeriesCollection!.TimeSeries!)
             {
                 if (timeSeries.IsSeparator())
@@ -121,7 +121,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
                 }
                 else
                 {
-                    variablesHasBeenRemoved = true;
+                    variablesHaveBeenRemoved = true;
                     // For example, a series using 3 cells becomes 3 separators and advances
                     // position by 3.
                     var usedCellsCount = timeSeries.GetUsedCellsCount(); // number of columns associated.
@@ -132,7 +132,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
                     }
                 }
             }
-            return (result, variablesHasBeenRemoved);
+            return (result, variablesHaveBeenRemoved);
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace Lordetro.Em2s.Application.Reporting.User
         /// </summary>
         public async Task<Report> GetAsync(string hierarchyName, Guid reportId, ReportQueryExpandType queryExpand, CancellationToken cancellationToken = default) => (await GetReportAsync(hierarchyName, reportId, r => r.ParentId, queryExpand, cancellationToken)).report;
 
-        private async Task<(Report report, bool variablesHasBeenRemoved)> GetReportAsync(string hierarchyName, Guid reportId, Func<Report, Guid> parentIdGetter, ReportQueryExpandType queryExpand, CancellationToken cancellationToken = default)
+        private async Task<(Report report, bool variablesHaveBeenRemoved)> GetReportAsync(string hierarchyName, Guid reportId, Func<Report, Guid> parentIdGetter, ReportQueryExpandType queryExpand, CancellationToken cancellationToken = default)
         {
             reportId.IsValidId(nameof(reportId));
             using var scope = logger.BeginNamedScope(ReportingTracing.TraceNames.Reporting, ("report_id", reportId));
@@ -157,12 +157,12 @@ namespace Lordetro.Em2s.Application.Reporting.User
                 logger.LogError("No hierarchy node found matching identifier: {ParentId}", parentIdGetter(report));
                 throw new HierarchyNotFoundException();
             }
-            bool variablesHasBeenRemoved = false;
+            bool variablesHaveBeenRemoved = false;
             // Reports without a series collection are returned unchanged, with the removed flag
             // false.
             if (report.TimeSeriesCollection?.TimeSeries is not null)
-                (report.TimeSeriesCollection.TimeSeries, variablesHasBeenRemoved) = await TransformInvalidSeriesIntoSeparators(report, node, cancellationToken);
-            return (report, variablesHasBeenRemoved);
+                (report.TimeSeriesCollection.TimeSeries, variablesHaveBeenRemoved) = await TransformInvalidSeriesIntoSeparators(report, node, cancellationToken);
+            return (report, variablesHaveBeenRemoved);
         }
 
         /// <summary>
