@@ -204,7 +204,7 @@ internal class ReportTimeSeriesRender
                 {
                     // Throws KeyNotFoundException for an aggregation method missing from the
                     // resource table.
-                    AppendColumn(AggregationTypeTypeResources[method](ReportRenderParameter.Culture));
+                    AppendColumn(AggregationMethodTypeResources[method](ReportRenderParameter.Culture));
                 }
                 else
                 {
@@ -228,7 +228,7 @@ internal class ReportTimeSeriesRender
                                                                                                                         [ReportTimeSeriesDisplayValueType.Original] = culture => GetResource("ReportTimeSeriesDisplayValueType_Original", culture)
                                                                                                                     };
         
-    private static readonly Dictionary<ReportAggregationMethodType, Func<CultureInfo, string>> AggregationTypeTypeResources = new()
+    private static readonly Dictionary<ReportAggregationMethodType, Func<CultureInfo, string>> AggregationMethodTypeResources = new()
                                                                                                                                {
                                                                                                                                    [ReportAggregationMethodType.Average] = culture => GetResource("ReportAggregationMethodType_Average", culture),
                                                                                                                                    [ReportAggregationMethodType.Maximum] = culture => GetResource("ReportAggregationMethodType_Maximum", culture),
