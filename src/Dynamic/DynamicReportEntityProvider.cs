@@ -57,7 +57,7 @@ internal class DynamicReportEntityProvider : IDynamicReportEntityProvider
             return Task.FromResult<EntityHierarchyNode?>(null);
         }
 
-        var entityNode = entityView?.Node as EntityHierarchyNode;
+        var entityNode = entityView.Node as EntityHierarchyNode;
         var entityType = this.entityTypeFilterService.GetEntityType(query.EntityType);
 
         if (entityType is null)
